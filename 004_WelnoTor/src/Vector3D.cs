@@ -61,7 +61,7 @@ namespace WelnoTor
 
         public Point3D op_Addition(Point3D p)
         {
-            Point3D result = new Point3D();
+            Point3D result = new Point3D(p.X + _x, p.Y + _y, p.Z + _z);
             return result;
         }
 
@@ -307,7 +307,7 @@ namespace WelnoTor
 
         public Point3D getPoint3D()
         {
-            Point3D result = new Point3D();
+            Point3D result = new Point3D(_x, _y, _z);
             return result;
         }
 
