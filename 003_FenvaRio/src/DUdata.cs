@@ -89,7 +89,7 @@ namespace FenvaRio {
     public static void initialize() {
 
       instance = new DUdata();
-      GARVATRO.Database.Common.initializeDatabase();
+      GARVATRO.Database.DB.initializeDatabase();
       Manager.initializeCourseManager(); // init the course manager
       try {
         string globalDataFolder = "";
