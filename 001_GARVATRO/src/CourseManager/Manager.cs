@@ -45,7 +45,7 @@ namespace GARVATRO.CourseManager
         /// Language ID used for the cached display name and comments. The database record keeps the
         /// language-0 texts.
         /// </summary>
-        public static int LANG_CODE = 1031; // German
+        public static ushort LANG_CODE = 1031; // German
         
         protected static Manager instance = null;
         protected List<CourseHeader> _courseCache;

@@ -39,6 +39,23 @@ namespace GARVATRO.RLV {
 			this.valid = false;
 		}
 
+		/// <summary>
+		/// Copies the other course; the arrays are copied, the information boxes and segments in
+		/// them are shared.
+		/// </summary>
+		public RLVCourse (RLVCourse other) : this ()
+		{
+			this.valid = other.valid;
+			this.videoFileName = other.videoFileName;
+			this.frameRate = other.frameRate;
+			this.originalRunWeight = other.originalRunWeight;
+			this.frameOffset = other.frameOffset;
+			this.frameToDistanceMapping = (FrameToDistance[]) other.frameToDistanceMapping?.Clone ();
+			this.smoothFrameToDistanceMapping = (FrameToDistance[]) other.smoothFrameToDistanceMapping?.Clone ();
+			this.infoBoxes = (InformationBox[]) other.infoBoxes?.Clone ();
+			this.segmentInfos = (SegmentInfo[]) other.segmentInfos?.Clone ();
+		}
+
 		// Properties
 		public bool Valid {
 			get {
