@@ -68,6 +68,7 @@ namespace FenvaRio
             // runs the UI on.
             Thread.CurrentThread.CurrentCulture = new CultureInfo(language);
             Thread.CurrentThread.CurrentUICulture = new CultureInfo(language);
+            Resources.MergedDictionaries.Add((ResourceDictionary)LoadComponent(new Uri("/FenvaRio;component/lang/" + language + ".xaml", UriKind.Relative)));
         }
 
         /// <summary>

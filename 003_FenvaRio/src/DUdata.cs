@@ -10,7 +10,6 @@ using System.Windows.Controls;
 using System.Xml;
 using System.IO;
 using System.Reflection;
-using System.IO.Compression;
 using Ionic.Zip;
 
 namespace FenvaRio {

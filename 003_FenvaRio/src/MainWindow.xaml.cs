@@ -34,6 +34,7 @@ namespace FenvaRio
         public MainWindow()
         {
             InitializeComponent();
+            Resources.MergedDictionaries.Add(Application.Current.Resources);
             // The layout grid is shared so that message overlays from other classes cover this
             // whole window.
             DUdata.Instance.MainLayoutGrid = layoutRootGrid;

@@ -197,4 +197,43 @@ namespace FenvaRio.ErrorReport{
             }
         }
     }
+
+    /// <remarks>One crash report: the program, when, where and what failed, the loaded assemblies and the trace.</remarks>
+    [System.SerializableAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.support.example/ErrorReport")]
+    public class Report {
+        public AppInfo Application { get; set; }
+        public System.DateTime ProblemDate { get; set; }
+        public EnvironmentInfo Environment { get; set; }
+        public ExceptionInfo Exception { get; set; }
+        public AssemblyInfo[] LoadedAssemblies { get; set; }
+        public string Trace { get; set; }
+    }
+
+    /// <remarks/>
+    [System.SerializableAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.support.example/ErrorReport")]
+    public class EnvironmentInfo {
+        public string CLRVersion { get; set; }
+        public int CPUCount { get; set; }
+        public string MachineName { get; set; }
+        public bool OS64Bit { get; set; }
+        public string OSVersion { get; set; }
+        public int SysPageSize { get; set; }
+        public int SystemRuntime { get; set; }
+        public string UserDomain { get; set; }
+        public string Username { get; set; }
+        public long WorkingSet { get; set; }
+    }
+
+    /// <remarks>One entry of Exception.Data.</remarks>
+    [System.SerializableAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.support.example/ErrorReport")]
+    public class ExceptionData {
+        public string Key { get; set; }
+        public string Value { get; set; }
+    }
 }
