@@ -357,7 +357,7 @@ namespace FenvaRio {
         if (ConsoleVersion) {
           Console.WriteLine("Error: " + e.Message);
         } else {
-          MessageBox.Show(Application.Current.MainWindow, e.Message, AppTitle);
+          Application.Current.Dispatcher.Invoke(new Action(() => MessageBox.Show(Application.Current.MainWindow, e.Message, AppTitle)));
         }
       }
       Instance.LocalDatabase.openDB();
@@ -394,7 +394,7 @@ namespace FenvaRio {
         if (ConsoleVersion) {
           Console.WriteLine("Error: " + ex.Message);
         } else {
-          MessageBox.Show(Application.Current.MainWindow, ex.Message, AppTitle);
+          Application.Current.Dispatcher.Invoke(new Action(() => MessageBox.Show(Application.Current.MainWindow, ex.Message, AppTitle)));
         }
       }
     }

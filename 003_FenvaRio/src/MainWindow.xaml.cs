@@ -262,7 +262,7 @@ namespace FenvaRio
             }
             catch (Exception ex)
             {
-                MessageBox.Show(this, ex.Message, DUdata.AppTitle);
+                Dispatcher.Invoke(new Action(() => MessageBox.Show(this, ex.Message, DUdata.AppTitle)));
             }
         }
 
@@ -348,14 +348,14 @@ namespace FenvaRio
                             Thread.Sleep(100);
                     }
                     else
-                        MessageBox.Show(this, (string)Resources["Msg_NotImportable"], DUdata.AppTitle);
+                        Dispatcher.Invoke(new Action(() => MessageBox.Show(this, (string)Resources["Msg_NotImportable"], DUdata.AppTitle)));
                 }
                 else
                     db.Dispose();
             }
             catch (Exception ex)
             {
-                MessageBox.Show(this, ex.Message, DUdata.AppTitle);
+                Dispatcher.Invoke(new Action(() => MessageBox.Show(this, ex.Message, DUdata.AppTitle)));
             }
         }
 
@@ -446,7 +446,7 @@ namespace FenvaRio
             }
             catch (Exception ex)
             {
-                MessageBox.Show(this, ex.Message, DUdata.AppTitle);
+                Dispatcher.Invoke(new Action(() => MessageBox.Show(this, ex.Message, DUdata.AppTitle)));
             }
 
             if (backGroundFinalFunc != null)
