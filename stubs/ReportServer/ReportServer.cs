@@ -12,20 +12,17 @@ using System.Xml;
 
 namespace Stubs
 {
-    public class ReportServer : IDisposable
+    public class ReportServer : HttpStub
     {
         private const string Namespace = "http://www.support.example/ErrorReport";
-        private readonly HttpListener listener = new HttpListener();
         private readonly string folder;
         private int count;
 
-        public ReportServer(string prefix, string reportFolder)
+        public ReportServer(string prefix, string reportFolder) : base(prefix)
         {
             folder = reportFolder;
             Directory.CreateDirectory(folder);
-            listener.Prefixes.Add(prefix);
-            listener.Start();
-            new Thread(serve) { IsBackground = true }.Start();
+            start();
         }
 
         public static void Main(string[] args)
@@ -37,37 +34,12 @@ namespace Stubs
             }
         }
 
-        public void Dispose()
+        protected override void fail(HttpListenerContext context, Exception e)
         {
-            listener.Close();
+            reply(context, 500, "<soap:Fault><faultcode>soap:Server</faultcode><faultstring>" + System.Security.SecurityElement.Escape(e.Message) + "</faultstring></soap:Fault>");
         }
 
-        private void serve()
-        {
-            while (listener.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = listener.GetContext();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                try
-                {
-                    answer(context);
-                }
-                catch (Exception e)
-                {
-                    reply(context, 500, "<soap:Fault><faultcode>soap:Server</faultcode><faultstring>" + System.Security.SecurityElement.Escape(e.Message) + "</faultstring></soap:Fault>");
-                }
-                context.Response.Close();
-            }
-        }
-
-        private void answer(HttpListenerContext context)
+        protected override void answer(HttpListenerContext context)
         {
             XmlDocument request = new XmlDocument();
             request.XmlResolver = null;

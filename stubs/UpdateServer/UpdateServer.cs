@@ -15,17 +15,14 @@ using System.Threading;
 
 namespace Stubs
 {
-    public class UpdateServer : IDisposable
+    public class UpdateServer : HttpStub
     {
-        private readonly HttpListener listener = new HttpListener();
         private readonly string releases;
 
-        public UpdateServer(string prefix, string releaseFolder)
+        public UpdateServer(string prefix, string releaseFolder) : base(prefix)
         {
             releases = releaseFolder;
-            listener.Prefixes.Add(prefix);
-            listener.Start();
-            new Thread(serve) { IsBackground = true }.Start();
+            start();
         }
 
         public static void Main(string[] args)
@@ -37,37 +34,7 @@ namespace Stubs
             }
         }
 
-        public void Dispose()
-        {
-            listener.Close();
-        }
-
-        private void serve()
-        {
-            while (listener.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = listener.GetContext();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                try
-                {
-                    answer(context);
-                }
-                catch (Exception)
-                {
-                    context.Response.StatusCode = 500;
-                }
-                context.Response.Close();
-            }
-        }
-
-        private void answer(HttpListenerContext context)
+        protected override void answer(HttpListenerContext context)
         {
             string[] path = context.Request.Url.AbsolutePath.Trim('/').Split('/').Select(Uri.UnescapeDataString).ToArray();
             if (path.Any(p => p == ".." || p.Contains('\\')))
