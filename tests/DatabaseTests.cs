@@ -141,7 +141,7 @@ namespace Tests
 
             Training again = copy.getTrainingData("").Single();
             Assert.Equal(2, again.getPoints().Count);
-            Assert.True(copy.getTrainingData("").Any(x => x.CreatedUTC == source.CreatedUTC && x.Name == source.Name));
+            Assert.Contains(copy.getTrainingData(""), x => x.CreatedUTC == source.CreatedUTC && x.Name == source.Name);
             Assert.Empty(copy.getTrainingData("Evening"));
         }
 
