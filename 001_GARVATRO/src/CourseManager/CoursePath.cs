@@ -65,7 +65,7 @@ namespace GARVATRO.CourseManager
                 {
                     if (i > 0)
                     {
-                        dist += isGeoCourse ? (new Point2D(utm[i].X, utm[i].Y) - new Point2D(utm[i - 1].X, utm[i - 1].Y)).getNorm() : points[i - 1].StepLength;
+                        dist += isGeoCourse ? routeStep(utm, i) : points[i - 1].StepLength;
                     }
                     CoursePoint cp = points[i];
                     cp.DistanceFromStart = dist;
@@ -95,7 +95,7 @@ namespace GARVATRO.CourseManager
                 List<Point3D> utm = GetPointsVectorUTM();
                 for (int i = 1; i < utm.Count; i++)
                 {
-                    len += (new Point2D(utm[i].X, utm[i].Y) - new Point2D(utm[i - 1].X, utm[i - 1].Y)).getNorm();
+                    len += routeStep(utm, i);
                 }
             }
             else
@@ -104,6 +104,14 @@ namespace GARVATRO.CourseManager
             }
             lenInMeter = len;
             return len;
+        }
+
+        /// <summary>
+        /// Horizontal distance in metres from UTM point i - 1 to point i.
+        /// </summary>
+        private static double routeStep(List<Point3D> utm, int i)
+        {
+            return (new Point2D(utm[i].X, utm[i].Y) - new Point2D(utm[i - 1].X, utm[i - 1].Y)).getNorm();
         }
     }
 }

@@ -63,12 +63,16 @@ namespace GARVATRO.Database
         /// </summary>
         public static void initializeDatabase()
         {
-            using (new SqliteConnection())
+            lock (instanceLock)
             {
-            }
-            SQLitePCL.raw.sqlite3_initialize();
-            if (schema == null)
-            {
+                if (schema != null)
+                {
+                    return;
+                }
+                using (new SqliteConnection())
+                {
+                }
+                SQLitePCL.raw.sqlite3_initialize();
                 using (StreamReader reader = new StreamReader(typeof(DB).Assembly.GetManifestResourceStream("GARVATRO.Database.Schema.sql")))
                 {
                     schema = reader.ReadToEnd();
