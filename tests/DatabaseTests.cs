@@ -38,7 +38,7 @@ namespace Tests
         }
 
         // what the training program writes, which nothing here does
-        private static object sql(DB db, string text)
+        internal static object sql(DB db, string text)
         {
             using (SqliteConnection c = new SqliteConnection("Data Source=" + db.DatabaseFilename + ";Pooling=False"))
             {

@@ -5,7 +5,6 @@ using System.Linq;
 using GARVATRO.CourseManager;
 using GARVATRO.Database;
 using GARVATRO.Database.Common;
-using Microsoft.Data.Sqlite;
 using Xunit;
 
 namespace Tests
@@ -53,13 +52,7 @@ namespace Tests
 
         private static long syncMarks()
         {
-            using (SqliteConnection c = new SqliteConnection("Data Source=" + DB.Instance.DatabaseFilename + ";Pooling=False"))
-            {
-                c.Open();
-                SqliteCommand cmd = c.CreateCommand();
-                cmd.CommandText = "SELECT COUNT(*) FROM TrackSync";
-                return (long)cmd.ExecuteScalar();
-            }
+            return (long)DatabaseTests.sql(DB.Instance, "SELECT COUNT(*) FROM TrackSync");
         }
 
         [Fact]
