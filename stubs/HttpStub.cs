@@ -48,13 +48,21 @@ namespace Stubs
                 }
                 try
                 {
-                    answer(context);
+                    try
+                    {
+                        answer(context);
+                    }
+                    catch (Exception e)
+                    {
+                        fail(context, e);
+                    }
+                    context.Response.Close();
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    fail(context, e);
+                    // The answer could not be sent (the client went away): only this request ends.
+                    context.Response.Abort();
                 }
-                context.Response.Close();
             }
         }
     }

@@ -389,7 +389,6 @@ namespace FenvaRio {
           // archive are kept.
           e.Extract(Instance.DataRoot, ExtractExistingFileAction.OverwriteSilently);
         }
-        Instance.LocalDatabase.openDB();
       } catch (Exception ex) {
         if (ConsoleVersion) {
           Console.WriteLine("Error: " + ex.Message);
@@ -397,6 +396,8 @@ namespace FenvaRio {
           Application.Current.Dispatcher.Invoke(new Action(() => MessageBox.Show(Application.Current.MainWindow, ex.Message, AppTitle)));
         }
       }
+      // Reopened whether or not the archive could be read.
+      Instance.LocalDatabase.openDB();
     }
 
     /// <summary>

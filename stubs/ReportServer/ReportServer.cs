@@ -22,6 +22,15 @@ namespace Stubs
         {
             folder = reportFolder;
             Directory.CreateDirectory(folder);
+            // Numbers on from the reports stored before a restart.
+            foreach (string file in Directory.GetFiles(folder, "report-*.xml"))
+            {
+                int id;
+                if (int.TryParse(Path.GetFileNameWithoutExtension(file).Substring("report-".Length), out id) && id > count)
+                {
+                    count = id;
+                }
+            }
             start();
         }
 
