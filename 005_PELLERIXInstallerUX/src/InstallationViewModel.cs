@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Windows.Input;
 using System.Windows.Interop;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
@@ -9,12 +10,13 @@ namespace PELLERIX.InstallerUX
     /// <summary>
     /// Drives Burn: detect, then on Install plan and apply, through the InstallationState values.
     /// The engine's events come on Burn's thread and are handed to the view's thread.
-    /// closeInstaller is raised when the installation has ended.
+    /// closeInstaller is raised when the installation has succeeded; a failure stays shown.
     /// </summary>
     public class InstallationViewModel : PropertyNotifyBase
     {
         private InstallationState state;
         private int progress;
+        private int result;
         private bool present;
         private bool newer;
         private ICommand installCommand;
@@ -26,8 +28,12 @@ namespace PELLERIX.InstallerUX
             BootstrapperApplication ba = WixUX.Model.Bootstrapper;
             ba.DetectRelatedBundle += (s, e) => newer |= e.Operation == RelatedOperation.Downgrade;
             ba.DetectPackageComplete += (s, e) => present |= e.State == PackageState.Present;
-            ba.DetectComplete += (s, e) => onView(() => State = e.Status < 0 ? InstallationState.Failed
-                : newer ? InstallationState.DetectedNewer : present ? InstallationState.DetectedPresent : InstallationState.DetectedAbsent);
+            ba.DetectComplete += (s, e) => onView(() =>
+            {
+                Result = e.Status;
+                State = e.Status < 0 ? InstallationState.Failed
+                    : newer ? InstallationState.DetectedNewer : present ? InstallationState.DetectedPresent : InstallationState.DetectedAbsent;
+            });
             ba.PlanComplete += (s, e) => onView(() =>
             {
                 if (e.Status < 0)
@@ -47,7 +53,15 @@ namespace PELLERIX.InstallerUX
         /// <summary>
         /// The HRESULT of the installation (0 when nothing failed), with which the engine ends.
         /// </summary>
-        public int Result { get; private set; }
+        public int Result
+        {
+            get { return result; }
+            private set
+            {
+                result = value;
+                OnPropertyChanged("Result");
+            }
+        }
 
         public InstallationState State
         {
@@ -56,6 +70,8 @@ namespace PELLERIX.InstallerUX
             {
                 state = value;
                 OnPropertyChanged("State");
+                // The Install button's CanExecute depends on the state.
+                CommandManager.InvalidateRequerySuggested();
             }
         }
 
@@ -101,6 +117,15 @@ namespace PELLERIX.InstallerUX
         {
             Result = status;
             State = status < 0 ? InstallationState.Failed : InstallationState.Applied;
+            if (status < 0)
+            {
+                return;
+            }
+            string target = Environment.Is64BitOperatingSystem && WixUX.Model.LaunchTargetX64 != "" ? WixUX.Model.LaunchTargetX64 : WixUX.Model.LaunchTarget;
+            if (target != "")
+            {
+                Process.Start(target);
+            }
             closeInstaller?.Invoke(this, EventArgs.Empty);
         }
 
