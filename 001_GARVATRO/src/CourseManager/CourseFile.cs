@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using WelnoTor;
+using PELLERIX.Common;
 using GARVATRO.RLV;
 using GARVATRO.Database.Common;
 
@@ -112,7 +113,7 @@ namespace GARVATRO.CourseManager
             fNoMap = flag(e, "NoMap");
             fhrcStartPower = number(e, "HRCStartPower");
 
-            foreach (XmlElement le in children(e, "Lang"))
+            foreach (XmlElement le in Helper.getElements(e, "Lang"))
             {
                 langStrings.Add(new CourseLangStrings
                 {
@@ -124,11 +125,11 @@ namespace GARVATRO.CourseManager
                     URLToVideo = le.GetAttribute("URLToVideo")
                 });
             }
-            foreach (XmlElement le in children(e, "Label"))
+            foreach (XmlElement le in Helper.getElements(e, "Label"))
             {
                 labels.Add(new CourseLabel { Name = text(le, "Name"), Position = new Point2D(real(le, "X"), real(le, "Y")) });
             }
-            foreach (XmlElement pe in children(e, "Point"))
+            foreach (XmlElement pe in Helper.getElements(e, "Point"))
             {
                 CoursePoint p = new CoursePoint();
                 p.StepLength = real(pe, "StepLength");
@@ -146,7 +147,7 @@ namespace GARVATRO.CourseManager
                 if (pe.HasAttribute("Timestamp")) p.Timestamp = XmlConvert.ToDateTime(pe.GetAttribute("Timestamp"), XmlDateTimeSerializationMode.RoundtripKind);
                 points.Add(p);
             }
-            foreach (XmlElement re in children(e, "RLV"))
+            foreach (XmlElement re in Helper.getElements(e, "RLV"))
             {
                 RLVCourse r = new RLVCourse();
                 r.Valid = flag(re, "Valid");
@@ -154,18 +155,18 @@ namespace GARVATRO.CourseManager
                 r.FrameRate = (float)real(re, "FrameRate");
                 r.OriginalRunWeight = (float)real(re, "OriginalRunWeight");
                 r.FrameOffset = number(re, "FrameOffset");
-                r.FrameToDistanceMapping = mappingFromXml(children(re, "Mapping").Single());
-                r.SmoothFrameToDistanceMapping = mappingFromXml(children(re, "SmoothMapping").Single());
-                r.InfoBoxes = children(re, "InfoBox").Select(be =>
+                r.FrameToDistanceMapping = mappingFromXml(Helper.getElements(re, "Mapping").Single());
+                r.SmoothFrameToDistanceMapping = mappingFromXml(Helper.getElements(re, "SmoothMapping").Single());
+                r.InfoBoxes = Helper.getElements(re, "InfoBox").Select(be =>
                 {
                     InformationBox box = new InformationBox { Distance = (float)real(be, "Distance"), Frame = number(be, "Frame"), Command = number(be, "Command") };
-                    foreach (XmlElement te in children(be, "Text"))
+                    foreach (XmlElement te in Helper.getElements(be, "Text"))
                     {
                         box.Text[number(te, "Language")] = te.GetAttribute("Value");
                     }
                     return box;
                 }).ToArray();
-                r.SegmentInfos = children(re, "Segment").Select(se => new SegmentInfo
+                r.SegmentInfos = Helper.getElements(re, "Segment").Select(se => new SegmentInfo
                 {
                     Name = text(se, "Name"),
                     StartDistance = (float)real(se, "StartDistance"),
@@ -197,7 +198,7 @@ namespace GARVATRO.CourseManager
             {
                 return null;
             }
-            return children(me, "Frame").Select(f => new FrameToDistance(XmlConvert.ToUInt32(f.GetAttribute("Number")), (float)real(f, "Distance"), (float)real(f, "DistancePerFrame"))).ToArray();
+            return Helper.getElements(me, "Frame").Select(f => new FrameToDistance(XmlConvert.ToUInt32(f.GetAttribute("Number")), (float)real(f, "Distance"), (float)real(f, "DistancePerFrame"))).ToArray();
         }
 
         private static XmlElement add(XmlElement parent, string name)
@@ -225,11 +226,6 @@ namespace GARVATRO.CourseManager
                 else s = Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture);
                 e.SetAttribute((string)pairs[i], s);
             }
-        }
-
-        private static IEnumerable<XmlElement> children(XmlElement e, string name)
-        {
-            return e.ChildNodes.OfType<XmlElement>().Where(c => c.Name == name);
         }
 
         private static string text(XmlElement e, string name)
