@@ -40,6 +40,9 @@ namespace Tests
             Assert.Equal((int)(Box2D.Outcode.Bottom | Box2D.Outcode.Left), box.getOutCode(new Point2D(-1, -1)));
             Assert.Equal(0, box.isDisjunct(new Box2D(new Point2D(2, 3), new Point2D(4, 4))));
             Assert.True(box.getPosition(1) == new Point2D(2, 0));
+            box.Min = new Point2D(1, 1);
+            box.Max = new Point2D(5, 6);
+            Assert.True(box.getPosition(1) == new Point2D(5, 1) && box.getPosition(3) == new Point2D(1, 6));
         }
 
         [Fact]
@@ -58,6 +61,13 @@ namespace Tests
             shortShape.addPoint(new Point2D(0, 0));
             shortShape.addPoint(new Point2D(0, 4));
             Assert.True(shortShape.getPos(1) == new Point2D(0, 1));
+            Shape more = new Shape();
+            more.addPoint(new Point2D(0, 4));
+            more.addPoint(new Point2D(0, 10));
+            shortShape.addShape(more);
+            Assert.Equal(10, shortShape.getLen(), 9);
+            Assert.True(shortShape.getPos(7) == new Point2D(0, 7));
+            Assert.Equal(10, shortShape.getBBox().YMax);
         }
 
         [Fact]

@@ -204,11 +204,13 @@ namespace WelnoTor
             {
                 return _min;
             }
-            // The setter does not refresh p01 and p10, and does not check that min stays at or
-            // below max.
+            // The setter refreshes p01 and p10, but does not check that min stays at or below
+            // max.
             set
             {
                 _min = value;
+                p01.setCoord(_min.X, _max.Y);
+                p10.setCoord(_max.X, _min.Y);
             }
         }
         public Point2D Max
@@ -220,6 +222,8 @@ namespace WelnoTor
             set
             {
                 _max = value;
+                p01.setCoord(_min.X, _max.Y);
+                p10.setCoord(_max.X, _min.Y);
             }
         }
         public double XMin

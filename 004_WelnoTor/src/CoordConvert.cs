@@ -57,16 +57,16 @@ namespace WelnoTor
         public static int getZoneFromGeo(Point3D p)
         {
             //longitude along ecuator divided  by 6  thus number of  zone
-            //+180 cause longitude is from -180 to 180
-            return (((int)(p.X + 180)) / 6) + 1;
+            //+180 cause longitude is from -180 to 180; 180 itself stays in the last zone, 60
+            return System.Math.Min((((int)(p.X + 180)) / 6) + 1, 60);
         }
 
 
         public static int getZoneFromGeo(Point2D p)
         {
             //longitude along ecuator divided  by 6  thus number of  zone
-            //+180 cause longitude is from -180 to 180
-            return (((int)(p.X + 180)) / 6) + 1;
+            //+180 cause longitude is from -180 to 180; 180 itself stays in the last zone, 60
+            return System.Math.Min((((int)(p.X + 180)) / 6) + 1, 60);
         }
 
         /// <summary>

@@ -267,13 +267,13 @@ namespace WelnoTor
 
         /// <summary>
         /// Starts from the marker digit 3 and appends one base-4 digit per character. For example,
-        /// "12" gives 54. A string longer than 32 characters, or any character outside 0 to 3,
-        /// yields 3, the bare marker.
+        /// "12" gives 54. A string longer than 30 characters, which would overflow the long, or any
+        /// character outside 0 to 3, yields 3, the bare marker.
         /// </summary>
         public static long convertBing2ID(string st)
         {
             long mm = 3L;
-            if (st.Length <= 32)
+            if (st.Length <= 30)
             {
                 for (int i = 0; i < st.Length; i++)
                 {

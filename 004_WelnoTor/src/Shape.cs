@@ -309,7 +309,8 @@ namespace WelnoTor
                 do
                 {
                     Point2D pt = shape.pointlist[i];
-                    this.pointlist.Add(pt);
+                    // addPoint grows the bbox and marks the length cache stale.
+                    this.addPoint(pt);
                     i++;
                 }
                 while (i < shape.pointlist.Count);
