@@ -82,6 +82,7 @@ namespace Tests
             Assert.Equal("steil", c.getComment1(1031));
             c.CourseType = CourseType.ctPulse;
             Assert.Equal("Puls - Tours - Alps - Hill", c.statName());
+            Assert.Equal("Animation -  - ", new Course().statName());
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using GARVATRO.CourseManager;
 using GARVATRO.Database;
 using GARVATRO.Database.Common;
@@ -75,6 +76,9 @@ namespace Tests
             Assert.Equal(new long[] { 2, 3 }, fresh.getCourses(CourseType.POWER_INTERVALL_COURSE, PulseType.TYPE_WATT).Select(h => h.CourseID).OrderBy(i => i));
             Assert.Equal(new long[] { 3 }, fresh.getCourses(CourseType.POWER_INTERVALL_COURSE, PulseType.TYPE_SPEED).Select(h => h.CourseID));
             Assert.Equal(new long[] { 5 }, fresh.getOnlineCourses(CourseType.WALKING_COURSE).Select(h => h.CourseID));
+            CourseHeader online = fresh.getOnlineCourses(CourseType.WALKING_COURSE)[0];
+            CourseHeader copy = new CourseHeader(online);
+            Assert.Equal(new object[] { true, online.TrackID, online.Length }, new object[] { copy.OnlineCourse, copy.TrackID, copy.Length });
             Assert.Equal(new long[] { 6 }, fresh.getUserCourses(CourseType.FITNESS_COURSE, anna).Select(h => h.CourseID));
             Assert.Equal(new[] { "AT", "DE", "IT", "CH" }.OrderBy(s => s), fresh.GetLocalCountries().OrderBy(s => s));
             Assert.True(fresh.hasCourse(6));
@@ -90,6 +94,11 @@ namespace Tests
             again.createIndex();
             Assert.Equal(ids.Where(id => id != fresh.getCourses(CourseType.FITNESS_COURSE)[0].TrackID), DB.Instance.getTracks().Select(t => t.TrackID));
             Assert.False(again.hasCourse(1));
+
+            // a listing that fails leaves the caches usable from other threads
+            Manager.DataFolder = null;
+            again.loadCourseInformationsFast();
+            Assert.True(Task.Run(() => again.getOnlineCourses(CourseType.WALKING_COURSE)).Wait(5000));
         }
 
         [Fact]
@@ -108,6 +117,10 @@ namespace Tests
             Assert.Equal("Renamed", CourseLoader.loadPathFromFile(file).getName(0));
             Assert.Equal(new DateTime(2017, 1, 1, 12, 0, 0), DB.Instance.getTracks().Single().Modified);
 
+            DB.Instance.closeDB();
+            Assert.Throws<InvalidOperationException>(() => manager.deleteUserCourse(c, anna));
+            Assert.True(Task.Run(() => manager.getUserCourses(anna)).Wait(5000));
+            DB.Instance.openDB();
             manager.deleteUserCourse(c, anna);
             Assert.False(File.Exists(file));
             Assert.Empty(DB.Instance.getTracks());

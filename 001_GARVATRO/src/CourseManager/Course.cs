@@ -606,8 +606,8 @@ namespace GARVATRO.CourseManager
             //Subdir..
             l = fvirtualDirectory;
             // Uses the fallback directory, not the per-language one, and calls Split on it
-            // directly, so fvirtualDirectory must not be null here. An empty directory still
-            // yields one empty part.
+            // directly, so fvirtualDirectory must not be null here; init sets it to "". An empty
+            // directory still yields one empty part.
             string[] dirs = l.Split(new Char[] { '/' });
             for (int i = 0; i < dirs.Length; i++)
             {
@@ -2407,9 +2407,9 @@ namespace GARVATRO.CourseManager
 			pointsMutex.AcquireReaderLock(-1);
             try
             {
-				// Reset to 0 inside the lock, so any value above double.MinValue marks the cache
-				// as filled.
-				heightUp = 0;
+				// Summed in a local and stored once, so a reader sharing the lock neither adds
+				// into the same field nor takes a part sum as the cached value.
+				double up = 0;
 				double res;
 				bool first;
 				double prevH = 0;
@@ -2424,13 +2424,14 @@ namespace GARVATRO.CourseManager
 
 						if (res > 0)
 						{
-							heightUp += res;
+							up += res;
 						}
 					}
 
 					prevH = (double)(curPoint.Height);
 					first = false;
 				}
+				heightUp = up;
 			}
 			finally
 			{
@@ -2450,7 +2451,7 @@ namespace GARVATRO.CourseManager
 			pointsMutex.AcquireReaderLock(-1);
 			try
 			{
-				heightDown = 0;
+				double down = 0;
 				double res;
 				bool first;
 
@@ -2466,13 +2467,14 @@ namespace GARVATRO.CourseManager
 						
 						if (res > 0)
 						{
-							heightDown += res;
+							down += res;
 						}
 					}
 
 					prevH = (double)(curPoint.Height);
 					first = false;
 				}
+				heightDown = down;
 			}
 			finally
 			{
@@ -3281,6 +3283,7 @@ namespace GARVATRO.CourseManager
         {
             ffilename = "";
             ftype = Database.Common.CourseType.ctAnimation;
+            fvirtualDirectory = "";
             fURLToVideo = "";
             fCountry = "";
             fnoEnd = false;

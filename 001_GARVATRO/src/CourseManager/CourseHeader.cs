@@ -48,8 +48,8 @@ namespace GARVATRO.CourseManager
         public CourseHeader(CourseHeader c)
         {
             // c must not be null, because its fields are read directly. The copy keeps identity,
-            // author, texts, grades, heights and training counts, but starts without per-session
-            // state.
+            // author, texts, online flag, track id, length, grades, heights and training counts,
+            // but starts without per-session state.
             guid      = c.guid;
             name      = c.name;
             type      = c.type;
@@ -61,12 +61,9 @@ namespace GARVATRO.CourseManager
             comment1  = c.comment1;
             comment2  = c.comment2;
             country   = c.country;
-            // The online flag, track id and length are not copied. A copy always starts offline
-            // with trackID -1 and length 0.0, whatever the source held, so callers must set these
-            // again if they need them.
-            onlineCourse = false;
-            trackID   = -1;
-            length    = 0.0;
+            onlineCourse = c.onlineCourse;
+            trackID   = c.trackID;
+            length    = c.length;
             // This copies the reference, so the copy and the source refer to the same course
             // object.
             course    = c.course;
@@ -93,8 +90,7 @@ namespace GARVATRO.CourseManager
         /// </summary>
         public CourseHeader()
         {
-            // -1 marks "no training track" and "no author" until they are assigned. The copy
-            // constructor uses the same -1 for trackID.
+            // -1 marks "no training track" and "no author" until they are assigned.
             trackID       = -1;
             course        = null;
             userID        = -1;
@@ -241,7 +237,7 @@ namespace GARVATRO.CourseManager
         public long TrackID
         {
             get { return trackID; }
-            // Stays -1 until a training track is assigned. Both constructors start with -1.
+            // Stays -1 until a training track is assigned; the copy constructor takes the source's.
             set { trackID = value; }
         }
 

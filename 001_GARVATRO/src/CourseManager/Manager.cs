@@ -360,8 +360,15 @@ namespace GARVATRO.CourseManager
 
                 _onlineCourseCacheMutex.ReleaseWriterLock();
             }
-            catch (Exception)
+            catch (Exception e1)
             {
+                // The lock held when the listing failed is released, so later cache access does
+                // not block.
+                if (_courseCacheMutex.IsWriterLockHeld)
+                    _courseCacheMutex.ReleaseWriterLock();
+                if (_onlineCourseCacheMutex.IsWriterLockHeld)
+                    _onlineCourseCacheMutex.ReleaseWriterLock();
+                Trace.WriteLine("Manager::loadCourseInformationsFast: " + e1.Message);
                 return;
             }
         }
@@ -374,96 +381,108 @@ namespace GARVATRO.CourseManager
         public void deleteUserCourse(string guid, User user)
         {
             _userCourseCacheMutex.AcquireWriterLock(-1);
-
-            CourseHeader p;
-
-            // The loop runs backwards and stops after the first match, so only one course is
-            // removed even if several match.
-            for (int i = _userCourseCache.Count - 1; i >= 0; i--)
+            try
             {
-                p = (CourseHeader)_userCourseCache[i];
-                if (p.GUID.ToString() == guid)
+                CourseHeader p;
+
+                // The loop runs backwards and stops after the first match, so only one course is
+                // removed even if several match.
+                for (int i = _userCourseCache.Count - 1; i >= 0; i--)
                 {
-                    DB.Instance.deleteTrack(p.TrackID);
-                    DB.Instance.markTrackSyncDeleted(user.ID, p.CourseID);
-                    _userCourseCache.RemoveAt(i);                    
-                    // File.Delete does not throw when the file is already gone.
-                    File.Delete(p.Filename);
-                    if (p.CourseObj != null)
+                    p = (CourseHeader)_userCourseCache[i];
+                    if (p.GUID.ToString() == guid)
                     {
-                        // The loaded course is disposed only if its type implements IDisposable.
-                        // The reference is cleared in either case.
-                        if( (object)p.CourseObj is IDisposable)
+                        DB.Instance.deleteTrack(p.TrackID);
+                        DB.Instance.markTrackSyncDeleted(user.ID, p.CourseID);
+                        _userCourseCache.RemoveAt(i);                    
+                        // File.Delete does not throw when the file is already gone.
+                        File.Delete(p.Filename);
+                        if (p.CourseObj != null)
                         {
-                            ((IDisposable)(object)p.CourseObj).Dispose();
+                            // The loaded course is disposed only if its type implements IDisposable.
+                            // The reference is cleared in either case.
+                            if( (object)p.CourseObj is IDisposable)
+                            {
+                                ((IDisposable)(object)p.CourseObj).Dispose();
+                            }
                         }
+                        p.CourseObj = null;
+                        break;
                     }
-                    p.CourseObj = null;
-                    break;
                 }
             }
-
-            _userCourseCacheMutex.ReleaseWriterLock();
+            finally
+            {
+                _userCourseCacheMutex.ReleaseWriterLock();
+            }
         }
 
         public void deleteUserCourse(Course course, User user)
         {
             _userCourseCacheMutex.AcquireWriterLock(-1);
-
-            CourseHeader p;
-
-            for (int i = _userCourseCache.Count - 1; i >= 0; i--)
+            try
             {
-                p = (CourseHeader)_userCourseCache[i];
-                if (p.CourseID == course.ID)
+                CourseHeader p;
+
+                for (int i = _userCourseCache.Count - 1; i >= 0; i--)
                 {
-                    DB.Instance.deleteTrack(p.TrackID);
-                    DB.Instance.markTrackSyncDeleted(user.ID, p.CourseID);
-                    _userCourseCache.RemoveAt(i);                    
-                    File.Delete(p.Filename);
-                    if (p.CourseObj != null)
+                    p = (CourseHeader)_userCourseCache[i];
+                    if (p.CourseID == course.ID)
                     {
-                        if ((object)p.CourseObj is IDisposable)
+                        DB.Instance.deleteTrack(p.TrackID);
+                        DB.Instance.markTrackSyncDeleted(user.ID, p.CourseID);
+                        _userCourseCache.RemoveAt(i);                    
+                        File.Delete(p.Filename);
+                        if (p.CourseObj != null)
                         {
-                            ((IDisposable)(object)p.CourseObj).Dispose();
+                            if ((object)p.CourseObj is IDisposable)
+                            {
+                                ((IDisposable)(object)p.CourseObj).Dispose();
+                            }
                         }
+                        p.CourseObj = null;
+                        break;
                     }
-                    p.CourseObj = null;
-                    break;
                 }
             }
-
-            _userCourseCacheMutex.ReleaseWriterLock();
+            finally
+            {
+                _userCourseCacheMutex.ReleaseWriterLock();
+            }
         }
 
         public void deleteOnlineCourse(Course course)
         {
             _onlineCourseCacheMutex.AcquireWriterLock(-1);
-
-            CourseHeader p;
-
-            for (int i = _onlineCourseCache.Count - 1; i >= 0; i--)
+            try
             {
-                p = (CourseHeader)_onlineCourseCache[i];
-                if (p.CourseID == course.ID)
+                CourseHeader p;
+
+                for (int i = _onlineCourseCache.Count - 1; i >= 0; i--)
                 {
-                    DB.Instance.deleteTrack(p.TrackID);
-                    // Online courses have no owner, so no sync-deleted mark is written.
-                    _onlineCourseCache.RemoveAt(i);                    
-                    File.Delete(p.Filename);
-                    if (p.CourseObj != null)
+                    p = (CourseHeader)_onlineCourseCache[i];
+                    if (p.CourseID == course.ID)
                     {
-                        if ((object)p.CourseObj is IDisposable)
+                        DB.Instance.deleteTrack(p.TrackID);
+                        // Online courses have no owner, so no sync-deleted mark is written.
+                        _onlineCourseCache.RemoveAt(i);                    
+                        File.Delete(p.Filename);
+                        if (p.CourseObj != null)
                         {
-                            ((IDisposable)(object)p.CourseObj).Dispose();
+                            if ((object)p.CourseObj is IDisposable)
+                            {
+                                ((IDisposable)(object)p.CourseObj).Dispose();
+                            }
                         }
+                        p.CourseObj = null;
+                        break;
                     }
-                    p.CourseObj = null;
-                    break;
                 }
             }
-
-            _onlineCourseCacheMutex.ReleaseWriterLock();
+            finally
+            {
+                _onlineCourseCacheMutex.ReleaseWriterLock();
+            }
         }
 
         /// <summary>
