@@ -182,7 +182,7 @@ namespace FenvaRio
                     cur.InnerException.Message = ex.Message;
                     cur.InnerException.StackTrace = ex.StackTrace;
                     cur.InnerException.Source = ex.Source;
-                    cur.InnerException.TargetSite = ex.TargetSite.Name;
+                    cur.InnerException.TargetSite = ex.TargetSite?.Name;
                     cur.InnerException.ExceptionType = ex.GetType().Name;
 
                     cur = cur.InnerException;

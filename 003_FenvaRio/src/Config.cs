@@ -69,8 +69,16 @@ namespace FenvaRio
         /// </summary>
         ~Config()
         {
-            // Writes the current values back when the object is finalized.
-            save(_configFile, this);
+            // Writes the current values back when the loaded instance is finalized. A failed write
+            // is dropped, because an exception here would end the process.
+            try
+            {
+                if (this == _instance)
+                    save(_configFile, this);
+            }
+            catch (Exception)
+            {
+            }
         }
 
         /// <summary>
@@ -91,10 +99,11 @@ namespace FenvaRio
             }
 
             // The whole file is replaced on every save.
-            TextWriter w = new StreamWriter(fname);
-            XmlSerializer serializer = new XmlSerializer(typeof(Config));
-            serializer.Serialize(w, c);
-            w.Close();
+            using (TextWriter w = new StreamWriter(fname))
+            {
+                XmlSerializer serializer = new XmlSerializer(typeof(Config));
+                serializer.Serialize(w, c);
+            }
         }
 
         /// <summary>
@@ -106,14 +115,15 @@ namespace FenvaRio
         {
             try
             {
-                TextReader r = new StreamReader(fname);
-                XmlSerializer serializer = new XmlSerializer(typeof(Config));
-                Config c = (Config)serializer.Deserialize(r);
-                r.Close();
-                // _loaded is set after deserializing because it is never read from the file. It is
-                // true only for settings that came from disk.
-                c._loaded = true;
-                return c;
+                using (TextReader r = new StreamReader(fname))
+                {
+                    XmlSerializer serializer = new XmlSerializer(typeof(Config));
+                    Config c = (Config)serializer.Deserialize(r);
+                    // _loaded is set after deserializing because it is never read from the file.
+                    // It is true only for settings that came from disk.
+                    c._loaded = true;
+                    return c;
+                }
             }
             catch (Exception)
             {

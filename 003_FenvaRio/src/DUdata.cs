@@ -341,18 +341,19 @@ namespace FenvaRio {
       // holds the file open. The reopen call below runs whether or not the archive was written.
       Instance.LocalDatabase.closeDB();
       try {
-        ZipFile zip = new ZipFile();
-        // The course and design folders are optional and are stored under their own names. The
-        // database file is always required and goes to the archive root, so a missing file lands
-        // in the catch block.
-        if (Directory.Exists(Path.Combine(Instance.DataRoot, "OnlineCourses")))
-          zip.AddDirectory(Path.Combine(Instance.DataRoot, "OnlineCourses"), "OnlineCourses");
-        if (Directory.Exists(Path.Combine(Instance.DataRoot, "UserCourses")))
-          zip.AddDirectory(Path.Combine(Instance.DataRoot, "UserCourses"), "UserCourses");
-        if (Directory.Exists(Path.Combine(Instance.DataRoot, "UserDesign")))
-          zip.AddDirectory(Path.Combine(Instance.DataRoot, "UserDesign"), "UserDesign");
-        zip.AddFile(Path.Combine(Instance.DataRoot, "ElnerioUsers.db"), "");
-        zip.Save(filename);
+        using (ZipFile zip = new ZipFile()) {
+          // The course and design folders are optional and are stored under their own names. The
+          // database file is always required and goes to the archive root, so a missing file
+          // lands in the catch block.
+          if (Directory.Exists(Path.Combine(Instance.DataRoot, "OnlineCourses")))
+            zip.AddDirectory(Path.Combine(Instance.DataRoot, "OnlineCourses"), "OnlineCourses");
+          if (Directory.Exists(Path.Combine(Instance.DataRoot, "UserCourses")))
+            zip.AddDirectory(Path.Combine(Instance.DataRoot, "UserCourses"), "UserCourses");
+          if (Directory.Exists(Path.Combine(Instance.DataRoot, "UserDesign")))
+            zip.AddDirectory(Path.Combine(Instance.DataRoot, "UserDesign"), "UserDesign");
+          zip.AddFile(Path.Combine(Instance.DataRoot, "ElnerioUsers.db"), "");
+          zip.Save(filename);
+        }
       } catch (Exception e) {
         if (ConsoleVersion) {
           Console.WriteLine("Error: " + e.Message);
@@ -379,15 +380,16 @@ namespace FenvaRio {
         }
 
 
-        ZipFile zip = ZipFile.Read(filename);
-        foreach (ZipEntry e in zip) {
-          // Entries that would resolve outside DataRoot, such as "../x.db", are skipped instead of
-          // extracted.
-          if (!IsWithinFolder(Instance.DataRoot, e.FileName))
-            continue;
-          // Existing files are replaced without asking. Files in DataRoot that are not in the
-          // archive are kept.
-          e.Extract(Instance.DataRoot, ExtractExistingFileAction.OverwriteSilently);
+        using (ZipFile zip = ZipFile.Read(filename)) {
+          foreach (ZipEntry e in zip) {
+            // Entries that would resolve outside DataRoot, such as "../x.db", are skipped instead
+            // of extracted.
+            if (!IsWithinFolder(Instance.DataRoot, e.FileName))
+              continue;
+            // Existing files are replaced without asking. Files in DataRoot that are not in the
+            // archive are kept.
+            e.Extract(Instance.DataRoot, ExtractExistingFileAction.OverwriteSilently);
+          }
         }
       } catch (Exception ex) {
         if (ConsoleVersion) {

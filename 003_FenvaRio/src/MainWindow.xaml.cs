@@ -303,12 +303,13 @@ namespace FenvaRio
                     else
                     {
                         MemoryStream ms = new MemoryStream();
-                        ZipFile z = ZipFile.Read(filename);
-                        // The buffer is presized to the entry's uncompressed size. The cast to int
-                        // assumes the content is smaller than 2 GB.
-                        ms.Capacity = (int)z["Content"].UncompressedSize;
-                        z["Content"].Extract(ms);
-                        z.Dispose();
+                        using (ZipFile z = ZipFile.Read(filename))
+                        {
+                            // The buffer is presized to the entry's uncompressed size. The cast to
+                            // int assumes the content is smaller than 2 GB.
+                            ms.Capacity = (int)z["Content"].UncompressedSize;
+                            z["Content"].Extract(ms);
+                        }
                         // The stream is rewound so that doc.Load parses the extracted bytes from
                         // the start.
                         ms.Position = 0;
@@ -399,6 +400,9 @@ namespace FenvaRio
             // prepare filename
             if (item is TreeTraining)
             {
+                // A selected training with none checked is exported alone.
+                if (checkedObjects.Count == 0)
+                    checkedObjects.Add(item);
                 if (checkedObjects.Count == 1)
                     sd.FileName = (checkedObjects[0] as TreeTraining).Name.Replace(":", "-") + ".xml.zip";
                 else

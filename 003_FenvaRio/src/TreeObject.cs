@@ -112,7 +112,7 @@ namespace FenvaRio
                         {
                             _leftCheckedTraining.Add((this as TreeTraining).Training.ID);
                         }
-                        else
+                        else if (!value)
                             _leftCheckedTraining.Remove((this as TreeTraining).Training.ID);
 
                     }
@@ -122,7 +122,7 @@ namespace FenvaRio
                         {
                             _rightCheckedTraining.Add((this as TreeTraining).Training.ID);
                         }
-                        else
+                        else if (!value)
                         {
                             _rightCheckedTraining.Remove((this as TreeTraining).Training.ID);
                         }
