@@ -21,11 +21,13 @@ namespace PELLERIX.InstallerUX
             // the file is not next to the assembly.
             if (WixUX.Model.Language == "de")
             {
-                range.Load(new FileStream(Path.Combine(strInstallerFolder, @"License_de.rtf"), FileMode.Open, FileAccess.Read), System.Windows.DataFormats.Rtf);
+                using (FileStream fs = new FileStream(Path.Combine(strInstallerFolder, @"License_de.rtf"), FileMode.Open, FileAccess.Read))
+                    range.Load(fs, System.Windows.DataFormats.Rtf);
             }
             else
             {
-                range.Load(new FileStream(Path.Combine(strInstallerFolder, @"License_en.rtf"), FileMode.Open, FileAccess.Read), System.Windows.DataFormats.Rtf);
+                using (FileStream fs = new FileStream(Path.Combine(strInstallerFolder, @"License_en.rtf"), FileMode.Open, FileAccess.Read))
+                    range.Load(fs, System.Windows.DataFormats.Rtf);
             }
             
         }
