@@ -23,22 +23,22 @@ namespace WelnoTor
 		/// The box spans all three points. _min and _max are corners taken per axis, not input
 		/// points.
 		/// </summary>
-		public Box2D(Point2D p1,Point2D p2,Point2D Point3D ) : this()
+		public Box2D(Point2D p1,Point2D p2,Point2D p3) : this()
 		{
             _min = Point2D.Min(p1, p2);
-            _min=Point2D.Min(_min, Point3D);
+            _min=Point2D.Min(_min, p3);
             _max = Point2D.Max(p1, p2);
-            _max = Point2D.Max(_max, Point3D);
+            _max = Point2D.Max(_max, p3);
             // The two remaining corners are cached. Every change to _min or _max must refresh p01
             // and p10, or getPosition returns stale corners.
             p01.setCoord(_min.X, _max.Y);
             p10.setCoord(_max.X, _min.Y);
 		}
 		
-		public Box2D(Point2D p1,Point2D Point2D) : this()
+		public Box2D(Point2D p1,Point2D p2) : this()
 		{
-            _min = Point2D.Min(p1, Point2D);
-            _max = Point2D.Max(p1, Point2D);
+            _min = Point2D.Min(p1, p2);
+            _max = Point2D.Max(p1, p2);
             p01.setCoord(_min.X, _max.Y);
             p10.setCoord(_max.X, _min.Y);
 		}
@@ -51,7 +51,6 @@ namespace WelnoTor
         {
             Point2D p = new Point2D(x, y);
             _min = Point2D.Min(_min, p);
-            p = new Point2D(x, y);
             _max = Point2D.Max(_max, p);
             p01.setCoord(_min.X, _max.Y);
             p10.setCoord(_max.X, _min.Y);
@@ -152,13 +151,13 @@ namespace WelnoTor
 		public int getOutCode(Point2D p)
 		{
 			int result=0;
-			if(p.Y>_max.Y+WelnoTor.Point2D.EPS)
+			if(p.Y>_max.Y+Point2D.EPS)
 				result=(int) Outcode.Top;
-			if(p.Y<_min.Y-WelnoTor.Point2D.EPS)
+			if(p.Y<_min.Y-Point2D.EPS)
 				result|=(int) Outcode.Bottom;
-			if(p.X>_max.X+WelnoTor.Point2D.EPS)
+			if(p.X>_max.X+Point2D.EPS)
 				result |=(int) Outcode.Right;
-			if(p.X<_min.X-WelnoTor.Point2D.EPS)
+			if(p.X<_min.X-Point2D.EPS)
 				result |=(int) Outcode.Left;
 			return result;
 		}

@@ -23,7 +23,7 @@ namespace WelnoTor
         /// </summary>
         public static bool operator ==(Point2D p1, Point2D p2)
         {
-            return (Math.Abs(p1._x - p2._x)< EPS && Math.Abs(p1._y - p2._y) < EPS) ? true : false;
+            return Math.Abs(p1._x - p2._x)< EPS && Math.Abs(p1._y - p2._y) < EPS;
         }
 
         public static bool operator !=(Point2D p1, Point2D p2)
@@ -60,8 +60,7 @@ namespace WelnoTor
         /// </summary>
         public static Vector2D operator -(Point2D p1, Point2D p2)
         {
-            Vector2D result = new Vector2D(p1._x - p2._x, p1._y - p2._y);
-            return result;
+            return new Vector2D(p1._x - p2._x, p1._y - p2._y);
         }
 
 
@@ -157,31 +156,29 @@ namespace WelnoTor
 
         public Vector2D getVector2D()
         {
-            Vector2D result = new Vector2D(_x, _y);
-            return result;
+            return new Vector2D(_x, _y);
         }
 
         /// <summary>
         /// Takes the smaller value on each axis independently, so the result may be neither input.
-        /// For example, (1,5) and (3,2) give (1,2). Despite the local names, resY holds the X value
-        /// and is passed first.
+        /// For example, (1,5) and (3,2) give (1,2).
         /// </summary>
-        public static Point2D Min(Point2D p1, Point2D Point2D)
+        public static Point2D Min(Point2D p1, Point2D p2)
         {
-            double resX = p1._y < Point2D._y ? p1._y : Point2D._y;
-            double resY = p1._x < Point2D._x ? p1._x : Point2D._x;
-            return new Point2D(resY,resX);
+            double resY = p1._y < p2._y ? p1._y : p2._y;
+            double resX = p1._x < p2._x ? p1._x : p2._x;
+            return new Point2D(resX,resY);
         }
 
         /// <summary>
         /// Takes the larger value on each axis independently. For example, (1,5) and (3,2) give
         /// (3,5).
         /// </summary>
-        public static Point2D Max(Point2D p1, Point2D Point2D)
+        public static Point2D Max(Point2D p1, Point2D p2)
         {
-            double resX = p1._y > Point2D._y ? p1._y : Point2D._y;
-            double resY = p1._x > Point2D._x ? p1._x : Point2D._x;
-            return new Point2D(resY,resX);
+            double resY = p1._y > p2._y ? p1._y : p2._y;
+            double resX = p1._x > p2._x ? p1._x : p2._x;
+            return new Point2D(resX,resY);
         }
 
         /// <summary>
