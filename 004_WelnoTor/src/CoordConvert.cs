@@ -42,11 +42,9 @@ namespace WelnoTor
         /// UTM coordinates </returns>
         public static Point3D geoToUTM(Point3D p, int zone)
         {
-            Point3D result;
             Point2D res =
                 geoToUTM(new Point2D(p.X, p.Y), zone);
-            result = new Point3D(res.X, res.Y, p.Z);
-            return result;
+            return new Point3D(res.X, res.Y, p.Z);
         }
 
         /// <summary>
@@ -74,12 +72,9 @@ namespace WelnoTor
         /// </summary>
         public static Point3D UTMToGeo(Point3D p, int zone)
         {
-            Point3D result;
-
             Point2D res =
                 UTMToGeo(new Point2D(p.X, p.Y), zone);
-            result = new Point3D(res.X, res.Y, p.Z);
-            return result;
+            return new Point3D(res.X, res.Y, p.Z);
         }
 
 

@@ -35,8 +35,7 @@ namespace WelnoTor
 
         public Vector3D getVector3D()
         {
-            Vector3D result = new Vector3D(_x, _y, _z);
-            return result;
+            return new Vector3D(_x, _y, _z);
         }
 
         public Point3D op_Addition(Point3D p)
@@ -59,8 +58,7 @@ namespace WelnoTor
 
         public Vector3D op_Subtraction(Point3D p)
         {
-            Vector3D result = new Vector3D(_x - p._x, _y - p._y, _z - p._z);
-            return result;
+            return new Vector3D(_x - p._x, _y - p._y, _z - p._z);
         }
 
         public Point3D op_Subtraction(Vector3D v)
@@ -80,15 +78,11 @@ namespace WelnoTor
         public Point2D op_Implicit()
         {
             //konwersja na pkt 2d
-            Point2D point2D = new Point2D();
             if (Math.Abs(_z) < EPS)
             {
-                return point2D;
+                return new Point2D();
             }
-            double zInv = _z;
-            point2D = new Point2D(_x / zInv, _y / zInv);
-
-            return point2D;
+            return new Point2D(_x / _z, _y / _z);
         }
 
         public void op_AdditionAssignment(Vector3D v)

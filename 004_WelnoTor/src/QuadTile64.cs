@@ -25,17 +25,13 @@ namespace WelnoTor
             quadrantValue = this.handle * 4UL;
             for (i = 0U; i < 32U; i++)
             {
-                if (quadrantValue == 4611686018427387904UL)
+                if (quadrantValue == 1UL << 62)
                 {
                     break;
                 }
                 quadrantValue *= 4UL;
             }
-            if (i < 32U)
-            {
-                return true;
-            }
-            return false;
+            return i < 32U;
         }
 
         public ulong getUInt()
@@ -55,14 +51,13 @@ namespace WelnoTor
 
             // The root is the marker bit alone, at bit 60, which means level 0 with no quadrant
             // digits.
-            root.handle = 1152921504606846976UL;
+            root.handle = 1UL << 60;
             return root;
         }
 
         public static QuadTile64 getNull()
         {
-            QuadTile64 result = new QuadTile64();
-            return result;
+            return new QuadTile64();
         }
 
 
@@ -81,19 +76,16 @@ namespace WelnoTor
             double y;
             int j;
             List<ulong> handles = new List<ulong>();
-            Point2D offset = box.Min;
-            QuadTile64 minTile = getSet(*quadTreeBBox, offset, level);
+            QuadTile64 minTile = getSet(*quadTreeBBox, box.Min, level);
             Box2D bbox = getBBox(*quadTreeBBox, minTile);
 
             j = 0;
-            for (y = 0.0; (double)j < box.Height / bbox.Height + 1.0; y = (double)j)
+            for (y = 0.0; j < box.Height / bbox.Height + 1.0; y = j)
             {
                 i = 0;
-                for (x = 0.0; (double)i < box.Width / bbox.Width + 1.0; x = (double)i)
+                for (x = 0.0; i < box.Width / bbox.Width + 1.0; x = i)
                 {
-                    double y1 = (double)bbox.Height * y;
-                    double x1 = (double)bbox.Width * x;
-                    Point2D pos = new Point2D(box.XMin + x1, box.YMin + y1);
+                    Point2D pos = new Point2D(box.XMin + bbox.Width * x, box.YMin + bbox.Height * y);
                     ulong tileId = getSet(*quadTreeBBox, pos, level).handle;
                     // List.Contains is linear, so deduplication costs quadratic time in the number
                     // of tiles. It keeps tiles in first-seen order.
@@ -119,9 +111,7 @@ namespace WelnoTor
             {
                 do
                 {
-                    // Only the low two bits matter, so the narrowing casts cannot change the
-                    // digit.
-                    byte quadrant = (byte)((uint)((int)rest) & 3u);
+                    byte quadrant = (byte)(rest & 3);
                     result = result + quadrant.ToString();
                     rest /= 4;
                 }
@@ -149,8 +139,7 @@ namespace WelnoTor
         {
             if (st.Length == 0)
             {
-                string result = "";
-                return result;
+                return "";
             }
             else
             {
@@ -171,8 +160,7 @@ namespace WelnoTor
         {
             if (st.Length == 0)
             {
-                string result = "";
-                return result;
+                return "";
             }
             else
             {

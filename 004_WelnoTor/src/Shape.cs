@@ -29,8 +29,7 @@ namespace WelnoTor
             this.poslist = new List<double>();
             for (int i = 0; i < shape.pointlist.Count; i++)
             {
-                Point2D pt = shape.pointlist[i];
-                this.pointlist.Add(pt);
+                this.pointlist.Add(shape.pointlist[i]);
             }
             this.len = -1.0;
         }
@@ -104,7 +103,7 @@ namespace WelnoTor
 
         public bool setPoint(int index, Point2D position)
         {
-            uint numPos;
+            int numPos;
             int sz = this.pointlist.Count;
 
             if (index >= sz)
@@ -116,21 +115,18 @@ namespace WelnoTor
 
             // The box is rebuilt from every point, because the replaced point may have been the
             // one defining an edge. Expanding the box alone could not shrink it.
-            Point2D pos;
             Point2D pnt = this.pointlist[0];
-            Box2D bbox = new Box2D(pnt, pnt);
-            this.bbox = bbox;
+            this.bbox = new Box2D(pnt, pnt);
 
-            numPos = 1u;
+            numPos = 1;
             if (1 < sz)
             {
                 do
                 {
-                    pos = this.pointlist[(int)numPos];
-                    this.bbox.expand(pos);
+                    this.bbox.expand(this.pointlist[numPos]);
                     numPos++;
                 }
-                while ((long)numPos < (long)sz);
+                while (numPos < sz);
             }
             this.len = -1.0;
 
@@ -144,14 +140,12 @@ namespace WelnoTor
 
         public double getLen()
         {
-            double len1;
             int i;
 
-            double len = this.len;
             // The tolerance accepts the cached 0.0 and rejects the -1.0 stale marker.
-            if (len >= -0.001)
+            if (this.len >= -0.001)
             {
-                return len;
+                return this.len;
             }
             
             // Fewer than two points caches 0 but leaves poslist as it was. getPos returns early in
@@ -163,22 +157,18 @@ namespace WelnoTor
             }
 
             Point2D pointOld = this.pointlist[0];
-            Point2D p1 = new Point2D();
             this.poslist.Clear();
             this.poslist.Add(0.0);
 
             for (i = 1; i < this.pointlist.Count; i++)
             {
-                p1 = pointOld;
                 Point2D pos = this.pointlist[i];
+                double norm = (pos - pointOld).getNorm();
                 pointOld = pos;
-                Vector2D vector2d = pointOld - p1;
-                double norm = vector2d.getNorm();
                 // For example, points (0,0), (3,4) and (3,10) give poslist 0, 5, 11 and a length
                 // of 11.
-                len1 = norm + this.len;
-                this.len = len1;
-                this.poslist.Add(len1);
+                this.len += norm;
+                this.poslist.Add(this.len);
             }
             return this.len;
         }
@@ -210,7 +200,7 @@ namespace WelnoTor
             {
                 double passed = 0.0;
                 Point2D point = this.pointlist[0];
-                Point2D point2 = new Point2D();
+                Point2D point2;
                 int i = 1;
 
                 if (1 < count)
@@ -218,10 +208,8 @@ namespace WelnoTor
                     while (i < count)
                     {
                         point2 = point;
-                        Point2D p2 = this.pointlist[i];
-                        point = p2;
-                        Vector2D vector = p2 - point2;
-                        double norm = vector.getNorm();
+                        point = this.pointlist[i];
+                        double norm = (point - point2).getNorm();
                         if (norm > (double)1e-4f)
                         {
                             double reached = norm + passed;
@@ -308,9 +296,8 @@ namespace WelnoTor
                 i = 1;
                 do
                 {
-                    Point2D pt = shape.pointlist[i];
                     // addPoint grows the bbox and marks the length cache stale.
-                    this.addPoint(pt);
+                    this.addPoint(shape.pointlist[i]);
                     i++;
                 }
                 while (i < shape.pointlist.Count);

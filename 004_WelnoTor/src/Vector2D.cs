@@ -78,8 +78,7 @@ namespace WelnoTor
 
         public Point2D op_Addition(Point2D p)
         {
-            Point2D result = new Point2D(p.X + _x, p.Y + _y);
-            return result;
+            return new Point2D(p.X + _x, p.Y + _y);
         }
 
         public static Vector2D operator *(Vector2D v,double a)
@@ -119,21 +118,18 @@ namespace WelnoTor
         //returns euclidian norm of the vector
         public double getNorm()
         {
-            double normx2 = 0.0;
-            normx2 = _y * _y + _x * _x;
+            double normx2 = _y * _y + _x * _x;
             return Math.Sqrt(normx2);
         }
 
         //returns normalized vector
         public Vector2D getNormalized()
         {
-            double normx2 = 0.0;
-            normx2 = _y * _y + _x * _x;
+            double normx2 = _y * _y + _x * _x;
             double norm = Math.Sqrt(normx2);
             if (norm == 0.0)
             {
-                Vector2D result = new Vector2D();
-                return result;
+                return new Vector2D();
             }
             double invnorm = 1.0 / norm;
             Vector2D resVector = this;
@@ -147,8 +143,7 @@ namespace WelnoTor
         /// </summary>
         public void normalize()
         {
-            double normx2 = 0.0;
-            normx2 = _y * _y + _x * _x;
+            double normx2 = _y * _y + _x * _x;
             double norm = Math.Sqrt(normx2);
             if (norm == 0.0)
             {
@@ -173,8 +168,7 @@ namespace WelnoTor
 
         public Point2D getPoint2D()
         {
-            Point2D result = new Point2D(_x, _y);
-            return result;
+            return new Point2D(_x, _y);
         }
 
 

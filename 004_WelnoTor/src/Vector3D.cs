@@ -61,8 +61,7 @@ namespace WelnoTor
 
         public Point3D op_Addition(Point3D p)
         {
-            Point3D result = new Point3D(p.X + _x, p.Y + _y, p.Z + _z);
-            return result;
+            return new Point3D(p.X + _x, p.Y + _y, p.Z + _z);
         }
 
         public Vector3D op_Addition(Vector3D v)
@@ -157,8 +156,7 @@ namespace WelnoTor
         //returns euclidian norm of the vector
         public double getNorm()
         {
-            double normx2 = 0.0;
-            normx2 = _x * _x + _y * _y + _z * _z;
+            double normx2 = _x * _x + _y * _y + _z * _z;
             return Math.Sqrt(normx2);
         }
 
@@ -170,8 +168,7 @@ namespace WelnoTor
             double norm = getNorm();
             if (norm <= EPS)
             {
-                Vector3D retVector = new Vector3D();
-            return retVector;
+                return new Vector3D();
             }
             double invnorm = 1.0 / norm;
             Vector3D resVector = this;
@@ -207,8 +204,7 @@ namespace WelnoTor
             scaled._x = normal._x * mul;
             scaled._y = normal._y * mul;
             scaled._z = normal._z * mul;
-            Vector3D forRefl = scaled;
-            return op_Subtraction(forRefl);
+            return op_Subtraction(scaled);
         }
 
         /// <summary>
@@ -229,11 +225,10 @@ namespace WelnoTor
             }
             else
             {
-                nn = op_Multiply((double)(refr_index));
+                nn = op_Multiply(refr_index);
                 double sq = Math.Sqrt(k);
                 n = normal.op_Multiply(refr_index * dot - sq);
-                Vector3D forRes = n.op_Subtraction(nn);
-                result = forRes;
+                result = n.op_Subtraction(nn);
             }
         return retVal;
         }
@@ -307,8 +302,7 @@ namespace WelnoTor
 
         public Point3D getPoint3D()
         {
-            Point3D result = new Point3D(_x, _y, _z);
-            return result;
+            return new Point3D(_x, _y, _z);
         }
 
 
