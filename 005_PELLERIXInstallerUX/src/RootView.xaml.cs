@@ -37,7 +37,7 @@ namespace PELLERIX.InstallerUX
                     strPath = System.IO.Path.Combine(strPath, "background.png");
                     if (File.Exists(strPath))
                     {
-                        BitmapImage back = new BitmapImage(new Uri(@strPath, UriKind.Absolute));
+                        BitmapImage back = new BitmapImage(new Uri(strPath, UriKind.Absolute));
                         background.ImageSource = back;
                     }
                 }
@@ -48,7 +48,7 @@ namespace PELLERIX.InstallerUX
             }
             // Set after InitializeComponent so the dictionary already holds the XAML resources.
             WixUX.Model.Resources = this.Resources;
-            ((InstallationViewModel)viewModel.InstallationViewModel).closeInstaller += closeView;
+            viewModel.InstallationViewModel.closeInstaller += closeView;
         }
 
         private void closeView(object sender, EventArgs e)
