@@ -31,7 +31,7 @@ namespace PELLERIX.InstallerUX
                     strPath = System.IO.Path.Combine(strPath, "background.png");
                     if (File.Exists(strPath))
                     {
-                        BitmapImage back = new BitmapImage(new Uri(@strPath, UriKind.Absolute));
+                        BitmapImage back = new BitmapImage(new Uri(strPath, UriKind.Absolute));
                         background.ImageSource = back;
                         // The viewport takes the bitmap's pixel size, so an 800x600 image gives
                         // Rect(0, 0, 800, 600). How that is read depends on the brush's
@@ -63,14 +63,14 @@ namespace PELLERIX.InstallerUX
             return result;
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void btnGerman_Click(object sender, RoutedEventArgs e)
         {
             result = "de";
             // Ends the PushFrame in selectLanguage.
             dispFrame.Continue = false;
         }
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void btnEnglish_Click(object sender, RoutedEventArgs e)
         {
             result = "en";
             dispFrame.Continue = false;

@@ -77,9 +77,6 @@ namespace PELLERIX.InstallerUX
                 // variable.
                 if (null == this.version)
                 {
-                    Assembly executingAssembly = Assembly.GetExecutingAssembly();
-                    FileVersionInfo fvi = FileVersionInfo.GetVersionInfo(executingAssembly.Location);
-                    version = new Version(fvi.FileVersion);
                     version = this.Engine.VersionVariables["ProductVersion"];
                 }
 
@@ -146,14 +143,14 @@ namespace PELLERIX.InstallerUX
                         return Engine.StringVariables["InstallFolder"];
                     }
                     string strInstallFolder = Engine.FormatString(Engine.StringVariables["InstallFolder"]);
-                    string sF = GetSpecialFolder(CSIDL_PROGRAM_FILESX86);
+                    string strProgramFilesX86 = GetSpecialFolder(CSIDL_PROGRAM_FILESX86);
                     // The length test comes first so Substring cannot throw on shorter paths.
-                    if (strInstallFolder.Length < sF.Length || strInstallFolder.Substring(0, sF.Length).ToLower() != sF.ToLower())
+                    if (strInstallFolder.Length < strProgramFilesX86.Length || strInstallFolder.Substring(0, strProgramFilesX86.Length).ToLower() != strProgramFilesX86.ToLower())
                     {
                         string strUnformattedInstallFolder = Engine.StringVariables["InstallFolder"];
                         if (strUnformattedInstallFolder.Contains("[ProgramFilesFolder]"))
                         {
-                            strInstallFolder = strUnformattedInstallFolder.Replace("[ProgramFilesFolder]", sF + "\\");
+                            strInstallFolder = strUnformattedInstallFolder.Replace("[ProgramFilesFolder]", strProgramFilesX86 + "\\");
                             // Writing the value back means later reads already match the prefix
                             // and skip the replacement.
                             Engine.StringVariables["InstallFolder"] = strInstallFolder;

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Input;
 using PELLERIX.Common;
-using PELLERIX.InstallerUX;
 namespace PELLERIX.InstallerUX
 {
     public class RootViewModel : PropertyNotifyBase
