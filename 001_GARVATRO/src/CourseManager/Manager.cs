@@ -177,9 +177,7 @@ namespace GARVATRO.CourseManager
         
         public bool Indexing
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get { return _indexing; }
-            [param: MarshalAs(UnmanagedType.U1)]
             internal set
             {
                 _indexing = value;
@@ -302,8 +300,6 @@ namespace GARVATRO.CourseManager
             long trackID = 0;
             FileInfo[] fis = null;
             FileInfo[] ofis = null;
-            FileInfo fi = null;
-            FileInfo ofi = null;
 
             try
             {
@@ -314,10 +310,8 @@ namespace GARVATRO.CourseManager
                 {
                     fis = di.GetFiles("*.krs", SearchOption.TopDirectoryOnly);
 
-                    foreach (FileInfo fii in fis)
+                    foreach (FileInfo fi in fis)
                     {
-                        fi = fii;
-
                         trackID = CourseLoader.LoadPathID(fi.FullName);
 
                         // Files whose ID reads as 0 are not listed.
@@ -341,10 +335,8 @@ namespace GARVATRO.CourseManager
                 {
                     ofis = di.GetFiles("*.krs", SearchOption.TopDirectoryOnly);
 
-                    foreach (FileInfo fii in ofis)
+                    foreach (FileInfo ofi in ofis)
                     {
-                        ofi = fii;
-
                         trackID = CourseLoader.LoadPathID(ofi.FullName);
 
                         if (trackID != 0)
@@ -389,7 +381,7 @@ namespace GARVATRO.CourseManager
                 // removed even if several match.
                 for (int i = _userCourseCache.Count - 1; i >= 0; i--)
                 {
-                    p = (CourseHeader)_userCourseCache[i];
+                    p = _userCourseCache[i];
                     if (p.GUID.ToString() == guid)
                     {
                         DB.Instance.deleteTrack(p.TrackID);
@@ -401,9 +393,9 @@ namespace GARVATRO.CourseManager
                         {
                             // The loaded course is disposed only if its type implements IDisposable.
                             // The reference is cleared in either case.
-                            if( (object)p.CourseObj is IDisposable)
+                            if( p.CourseObj is IDisposable)
                             {
-                                ((IDisposable)(object)p.CourseObj).Dispose();
+                                ((IDisposable)p.CourseObj).Dispose();
                             }
                         }
                         p.CourseObj = null;
@@ -426,7 +418,7 @@ namespace GARVATRO.CourseManager
 
                 for (int i = _userCourseCache.Count - 1; i >= 0; i--)
                 {
-                    p = (CourseHeader)_userCourseCache[i];
+                    p = _userCourseCache[i];
                     if (p.CourseID == course.ID)
                     {
                         DB.Instance.deleteTrack(p.TrackID);
@@ -435,9 +427,9 @@ namespace GARVATRO.CourseManager
                         File.Delete(p.Filename);
                         if (p.CourseObj != null)
                         {
-                            if ((object)p.CourseObj is IDisposable)
+                            if (p.CourseObj is IDisposable)
                             {
-                                ((IDisposable)(object)p.CourseObj).Dispose();
+                                ((IDisposable)p.CourseObj).Dispose();
                             }
                         }
                         p.CourseObj = null;
@@ -460,7 +452,7 @@ namespace GARVATRO.CourseManager
 
                 for (int i = _onlineCourseCache.Count - 1; i >= 0; i--)
                 {
-                    p = (CourseHeader)_onlineCourseCache[i];
+                    p = _onlineCourseCache[i];
                     if (p.CourseID == course.ID)
                     {
                         DB.Instance.deleteTrack(p.TrackID);
@@ -469,9 +461,9 @@ namespace GARVATRO.CourseManager
                         File.Delete(p.Filename);
                         if (p.CourseObj != null)
                         {
-                            if ((object)p.CourseObj is IDisposable)
+                            if (p.CourseObj is IDisposable)
                             {
-                                ((IDisposable)(object)p.CourseObj).Dispose();
+                                ((IDisposable)p.CourseObj).Dispose();
                             }
                         }
                         p.CourseObj = null;
@@ -868,11 +860,8 @@ namespace GARVATRO.CourseManager
             t.HeightDown = course.getHeightDown();
             t.FilePath = krsFile.Name;            
 
-            CoursePoint point2 = course.getPoint(0);
-            Point2D geo = point2.GeoPosition;
-            CoursePoint point3 = course.getPoint(0);
-            Point2D geoPos2 = point3.GeoPosition;
-            t.Start = new DBPoint2D(geoPos2.X, geo.Y);
+            Point2D geo = course.getPoint(0).GeoPosition;
+            t.Start = new DBPoint2D(geo.X, geo.Y);
             
             if(course.CourseType != CourseType.ANIMATION_COURSE && course.CourseType != CourseType.RUNNING_VIDEO_COURSE)
             {
@@ -1054,9 +1043,7 @@ namespace GARVATRO.CourseManager
                     {
                         // The cached header gets the LANG_CODE texts, while the database record
                         // gets the language-0 texts.
-                        var ll = LANG_CODE;
-
-                        ushort lc = (ushort)ll;
+                        ushort lc = LANG_CODE;
 
                         CourseLoader.savePathToFile(p.Filename, course, true);
                         
@@ -1115,9 +1102,7 @@ namespace GARVATRO.CourseManager
                 {
                     if (p.CourseObj == course)
                     {
-                        var ll = LANG_CODE;
-
-                        ushort lc = (ushort)ll;
+                        ushort lc = LANG_CODE;
 
                         CourseLoader.savePathToFile(p.Filename, course, true);
 
@@ -1162,27 +1147,12 @@ namespace GARVATRO.CourseManager
         /// </summary>
         public static void changeCoordSystem(Course path)
         {
-            Box2D bounding;
-            Point2D min;
-            Point2D minX;
             CoursePoint point;
-            double height;
-            double width;
-            double x;
-            double y;
-            Point2D mid;
             Point2D geo;
 
-            bounding = path.getBox2DGeo();
-            min = bounding.Min;
-            minX = bounding.Min;
-            x = minX.X;
-            height = bounding.Height;
-            y = min.Y;
-            width = bounding.Width;
-            height *= 0.5;
-            width *= 0.5;
-            mid = new Point2D(x + width,  y + height);
+            Box2D bounding = path.getBox2DGeo();
+            Point2D min = bounding.Min;
+            Point2D mid = new Point2D(min.X + bounding.Width * 0.5, min.Y + bounding.Height * 0.5);
 
             // Standard 6° UTM zone from the centre longitude. The cast applies before the
             // division, so for mid.X = 8.5 it is (int)188.5 = 188, 188 / 6 = 31, plus 1 gives zone
@@ -1414,11 +1384,8 @@ namespace GARVATRO.CourseManager
             t.FilePath = krsFile.Name;
             
 
-            CoursePoint point2 = course.getPoint(0);
-            Point2D geo = point2.GeoPosition;
-            CoursePoint point3 = course.getPoint(0);
-            Point2D geoPos2 = point3.GeoPosition;
-            t.Start = new DBPoint2D(geoPos2.X, geo.Y);
+            Point2D geo = course.getPoint(0).GeoPosition;
+            t.Start = new DBPoint2D(geo.X, geo.Y);
 
 			if (course.CourseType != CourseType.ANIMATION_COURSE && course.CourseType != CourseType.RUNNING_VIDEO_COURSE)
 			{
@@ -1478,7 +1445,6 @@ namespace GARVATRO.CourseManager
         /// Checks the online, program and user caches in that order, releasing each lock before
         /// taking the next.
         /// </summary>
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool hasCourse(long id)
         {
             _onlineCourseCacheMutex.AcquireReaderLock(-1);
@@ -1529,7 +1495,6 @@ namespace GARVATRO.CourseManager
             return false;
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool hasCourse(Guid id)
         {
             _onlineCourseCacheMutex.AcquireReaderLock(-1);
@@ -1599,9 +1564,7 @@ namespace GARVATRO.CourseManager
             DB db = null;
 
             Indexing = true;
-            var lc = LANG_CODE;
-
-            short lang = (short)lc;
+            short lang = (short)LANG_CODE;
             
             try
             {
@@ -1682,9 +1645,7 @@ namespace GARVATRO.CourseManager
                             }
                             hd.Customizable = track.Customizable;
                             DBPoint2D start = track.Start;
-                            DBPoint2D dBPoint2D = track.Start;
-                            Point2D point = new Point2D(dBPoint2D.X, start.Y);
-                            hd.Start = point;
+                            hd.Start = new Point2D(start.X, start.Y);
                             // COURSE_PATH ends in a backslash, so plain concatenation with the
                             // stored file name gives a valid path.
                             hd.Filename = programFolder + COURSE_PATH + track.FilePath;
@@ -1771,10 +1732,8 @@ namespace GARVATRO.CourseManager
                             }
 
                             hu.Customizable = track.Customizable;
-                            DBPoint2D dbStart = track.Start;
-                            DBPoint2D dbStart2 = track.Start;
-                            Point2D ppoint = new Point2D(dbStart2.X, dbStart.Y);
-                            hu.Start = ppoint;
+                            DBPoint2D start = track.Start;
+                            hu.Start = new Point2D(start.X, start.Y);
 
                             hu.OnlineCourse = true;
                             hu.Filename = Path.Combine(dataFolder, ONLINE_COURSE_PATH + track.FilePath);
@@ -1867,9 +1826,7 @@ namespace GARVATRO.CourseManager
 
                                 hu.Customizable = track.Customizable;
                                 DBPoint2D start = track.Start;
-                                DBPoint2D dBPoint2D = track.Start;
-                                Point2D point = new Point2D(dBPoint2D.X, start.Y);
-                                hu.Start = point;
+                                hu.Start = new Point2D(start.X, start.Y);
                                 hu.UserID = (int)track.UserID;
                                 // The user folder name carries no trailing separator, so one is
                                 // inserted before the file name.
@@ -1902,14 +1859,11 @@ namespace GARVATRO.CourseManager
                 for (i = 0; i < tracks.Count; i++)
                 {
                     compare = tracks[i];
-                    var notFound1 = notFound;
-                    var toDelete1 = toDelete;
-                    bool bl = compare.containsTrackInCourseHeader(users);
 
-                    if (!bl)
+                    if (!compare.containsTrackInCourseHeader(users))
                     {
-                        toDelete1.Add(compare.TrackID);
-                        notFound1.Add(i);
+                        toDelete.Add(compare.TrackID);
+                        notFound.Add(i);
                     }
                 }
 
@@ -1931,7 +1885,7 @@ namespace GARVATRO.CourseManager
             Indexing = false;            
         }
 
-        protected Track indexTrack(FileInfo fi, List<Track> tracks, [MarshalAs(UnmanagedType.U1)] bool online, long userID)
+        protected Track indexTrack(FileInfo fi, List<Track> tracks, bool online, long userID)
         {
             Track track = null;
             Track compare = null;
@@ -1945,7 +1899,7 @@ namespace GARVATRO.CourseManager
                 int index = indexOf(tracks, fi.Name, userID, online);
                 if (index > -1)
                 {
-                    compare = (Track)tracks[index];
+                    compare = tracks[index];
                     track = compare;
 
                     // The stored time and the file time are compared field by field down to the
@@ -1975,11 +1929,8 @@ namespace GARVATRO.CourseManager
                             compare.HasRLV = pointPath.HasRLV;
                             compare.FilePath = fi.Name;
 
-                            CoursePoint point = pointPath.getPoint(0);
-                            Point2D geo = point.GeoPosition;
-                            CoursePoint point1 = pointPath.getPoint(0);
-                            Point2D geo2 = point1.GeoPosition;
-                            compare.Start = new DBPoint2D(geo2.X, geo.Y);
+                            Point2D geo = pointPath.getPoint(0).GeoPosition;
+                            compare.Start = new DBPoint2D(geo.X, geo.Y);
 
                             if (pointPath.CourseType != CourseType.ANIMATION_COURSE 
                                 && pointPath.CourseType != CourseType.RUNNING_VIDEO_COURSE)
@@ -2019,7 +1970,7 @@ namespace GARVATRO.CourseManager
 
                             for (i = 0; i < pointPath.LangStrings.Count; i++)
                             {
-                                langString = (CourseLangStrings)pointPath.LangStrings[i];
+                                langString = pointPath.LangStrings[i];
                                 tls = new TrackLangString();
                                 tls.TrackID = compare.TrackID;
                                 tls.LangID = (int)langString.Language;
@@ -2055,11 +2006,8 @@ namespace GARVATRO.CourseManager
                         track.FilePath = fi.Name;
                         track.HasRLV = course.HasRLV;
 
-                        CoursePoint point = course.getPoint(0);
-                        Point2D geo = point.GeoPosition;
-                        CoursePoint point1 = course.getPoint(0);
-                        Point2D geo2 = point1.GeoPosition;
-                        track.Start = new DBPoint2D(geo2.X, geo.Y);
+                        Point2D geo = course.getPoint(0).GeoPosition;
+                        track.Start = new DBPoint2D(geo.X, geo.Y);
 
                         if (course.CourseType != CourseType.ANIMATION_COURSE
                             && course.CourseType != CourseType.RUNNING_VIDEO_COURSE)
@@ -2105,7 +2053,7 @@ namespace GARVATRO.CourseManager
 
                             for (i = 0; i < course.LangStrings.Count; i++)
                             {
-                                langString = (CourseLangStrings)course.LangStrings[i];
+                                langString = course.LangStrings[i];
                                 tls = new TrackLangString();
                                 tls.TrackID = track.TrackID;
                                 tls.LangID = (int)langString.Language;
