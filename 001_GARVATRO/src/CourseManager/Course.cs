@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using WelnoTor;
 using System.Threading;
 using GARVATRO.RLV;
-using System.Runtime.InteropServices;
 
 namespace GARVATRO.CourseManager
 {
@@ -79,7 +78,7 @@ namespace GARVATRO.CourseManager
                 for (int i = 0; ((fisDeviceCourse) ? (i < fScaledStages) : true) && (i < points.Count); i++)
                 {
                     CoursePoint p = points[i];
-                    lenM = (double)p.StepLength + lenM;
+                    lenM = p.StepLength + lenM;
                 }
 			}
 			finally
@@ -392,18 +391,12 @@ namespace GARVATRO.CourseManager
 			}
 		}
 		
-		/// <summary>
-		/// MarshalAs U1 on these bool accessors makes them cross interop as a single byte. Keep the
-		/// getter and setter attributes paired.
-		/// </summary>
 		public bool NoEnd
 		{
-            [return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
 				return fnoEnd;
 			}
-            [param: MarshalAs(UnmanagedType.U1)]
 			set
 			{
 				fnoEnd = value;
@@ -412,12 +405,10 @@ namespace GARVATRO.CourseManager
 
         public bool WithTargetPulse
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return fwithTargetPulse;
             }
-            [param: MarshalAs(UnmanagedType.U1)]
             set
             {
                 fwithTargetPulse = value;
@@ -438,12 +429,10 @@ namespace GARVATRO.CourseManager
 
         public bool FixTargetPulse
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return ffixTargetPulse;
             }
-            [param: MarshalAs(UnmanagedType.U1)]
             set
             {
                 ffixTargetPulse = value;
@@ -452,12 +441,10 @@ namespace GARVATRO.CourseManager
 
         public bool PulseFreeStep
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return fpulseFreeStep;
             }
-            [param: MarshalAs(UnmanagedType.U1)]
             set
             {
                 fpulseFreeStep = value;
@@ -466,12 +453,10 @@ namespace GARVATRO.CourseManager
 
         public bool Customizable
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return fcustomizable;
             }
-            [param: MarshalAs(UnmanagedType.U1)]
             set
             {
                 fcustomizable = value;
@@ -480,12 +465,10 @@ namespace GARVATRO.CourseManager
 
         public bool MaxPulse
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return fmaxPulse;
             }
-            [param: MarshalAs(UnmanagedType.U1)]
 			set
             {
                 fmaxPulse = value;
@@ -494,12 +477,10 @@ namespace GARVATRO.CourseManager
 
         public bool IsIPNTest
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return fisIPNTest;
             }
-            [param: MarshalAs(UnmanagedType.U1)]
 			set
             {
                 fisIPNTest = value;
@@ -532,12 +513,10 @@ namespace GARVATRO.CourseManager
 
         public bool IsIPNCourse
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return fisIPNCourse;
             }
-            [param: MarshalAs(UnmanagedType.U1)]
 			set
             {
                 fisIPNCourse = value;
@@ -630,12 +609,10 @@ namespace GARVATRO.CourseManager
         }
         public bool IsDeviceCourse
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return fisDeviceCourse;
             }
-            [param: MarshalAs(UnmanagedType.U1)]
 			set
             {
                 fisDeviceCourse = value;
@@ -690,12 +667,10 @@ namespace GARVATRO.CourseManager
         
         public bool IsUserDeviceCourse
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return fisUserDeviceCourse;
             }
-            [param: MarshalAs(UnmanagedType.U1)]
 			set
             {
                 fisUserDeviceCourse = value;
@@ -704,12 +679,10 @@ namespace GARVATRO.CourseManager
 
         public bool IsChanged
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return fisChanged;
             }
-            [param: MarshalAs(UnmanagedType.U1)]
 			set
             {
                 fisChanged = value;
@@ -746,10 +719,9 @@ namespace GARVATRO.CourseManager
 
         public bool HasRLV
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                return _rlvCourse != null ? true : false;
+                return _rlvCourse != null;
             }
         }
 
@@ -758,10 +730,9 @@ namespace GARVATRO.CourseManager
         /// </summary>
         public bool HasURLToVideo
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                return (_rlvCourse != null && GetURLToVideo(Manager.LANG_CODE) != "") ? true : false;
+                return _rlvCourse != null && GetURLToVideo(Manager.LANG_CODE) != "";
             }
         }
 
@@ -779,12 +750,10 @@ namespace GARVATRO.CourseManager
 
         public bool NoMap
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return fNoMap;
             }
-            [param: MarshalAs(UnmanagedType.U1)]
 			set
             {
                 fNoMap = value;
@@ -830,7 +799,6 @@ namespace GARVATRO.CourseManager
 		//Return the path inclination and points (in UTM!) at a given horizontal distance!
 		//startPoint (in/out param) indicates the point index we will start from!
 		//startPointDist (in/out param) indicates the total distance of the startPoint.
-        [return: MarshalAs(UnmanagedType.U1)]
 		public bool calculatePathPoint(ref int startPoint, ref double startPointDist, double hdist,
 									   ref int index, ref CoursePoint point, ref double pitch)
 		{
@@ -865,8 +833,8 @@ namespace GARVATRO.CourseManager
                     act = points[i];
                     prev = points[i - 1];
 
-                    dist = (double)(act.DistanceFromStart - prev.DistanceFromStart);
-                    dist2 = (double)dist / ((double)1000) + prevDist;
+                    dist = act.DistanceFromStart - prev.DistanceFromStart;
+                    dist2 = dist / 1000 + prevDist;
 
                     // Both ends are inclusive, so an hdist lying exactly on a point matches the
                     // earlier segment.
@@ -909,11 +877,11 @@ namespace GARVATRO.CourseManager
                     {
                         // The fraction is 0 at cp1 and 1 at cp2. Segments shorter than 10E-3 take
                         // the branch above, so this division never sees a near-zero length.
-                        point.mix(cp1, cp2, (double)(hdist - prevDist) / (dist / 1000));
+                        point.mix(cp1, cp2, (hdist - prevDist) / (dist / 1000));
                     }
                     // Pitch comes from the segment's first point and is not interpolated; an
                     // Inclination of 5 gives 0.05.
-                    pitch = (double)(cp1.Inclination) / 100;
+                    pitch = cp1.Inclination / 100;
                 }
 			}
 			finally
@@ -930,12 +898,11 @@ namespace GARVATRO.CourseManager
         /// Otherwise the whole tail moves by step only if every value stays within maxPower, so the
         /// profile keeps its shape.
         /// </summary>
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool incPower(int time,int maxPower,int step)
 		{
 			bool retVal=false;
 
-			double ptime=(double)(time);
+			double ptime=time;
 			int index;
 
 			index=getPathIndex(ptime);
@@ -1046,12 +1013,11 @@ namespace GARVATRO.CourseManager
         /// Mirror of incPower that lowers towards minPower. In the NoEnd branch a new point is
         /// clamped at minPower, and an in-place change below minPower is refused.
         /// </summary>
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool decPower(int time,int minPower,int step)
 		{
 			bool retVal=false;
 			
-			double ptime=(double)(time);
+			double ptime=time;
 			int index;
 
 			index=getPathIndex(ptime);
@@ -1152,12 +1118,11 @@ namespace GARVATRO.CourseManager
         /// Same scheme as incPower, applied to Speed. Distance-based courses use 25 as the
         /// threshold to append and 50 as the new step length.
         /// </summary>
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool incSpeed(int time, double maxSpeed, double step)
 		{
 			bool retVal=false;
 			
-			double ptime=(double)(time);
+			double ptime=time;
 			int index;
 
 			index=getPathIndex(ptime);
@@ -1190,7 +1155,7 @@ namespace GARVATRO.CourseManager
                             }
                             // Inclination is copied unconditionally here, whereas incPower copies
                             // it only when HasInclination is set.
-                            newPoint.Inclination = (double)points[index].Inclination;
+                            newPoint.Inclination = points[index].Inclination;
                             newPoint.StepLength = BaseStepLen;
                             points.Add(newPoint);
                             calculateDistances();
@@ -1252,12 +1217,11 @@ namespace GARVATRO.CourseManager
         /// <summary>
         /// Mirror of incSpeed. In the tail branch the test is minD &gt; minSpeed, without the step.
         /// </summary>
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool decSpeed(int time,double minSpeed,double step)
 		{
 			bool retVal=false;
 			
-			double ptime=(double)(time);
+			double ptime=time;
 			int index;
 
 			index=getPathIndex(ptime);
@@ -1288,7 +1252,7 @@ namespace GARVATRO.CourseManager
                             {
                                 newPoint.Speed = minSpeed;
                             }
-                            newPoint.Inclination = (double)points[index].Inclination;
+                            newPoint.Inclination = points[index].Inclination;
                             newPoint.StepLength = BaseStepLen;
                             points.Add(newPoint);
                             calculateDistances();
@@ -1351,12 +1315,11 @@ namespace GARVATRO.CourseManager
         /// Same scheme applied to Inclination. Step lengths and the target copied into a new point
         /// depend on whether every point carries a watt value.
         /// </summary>
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool incPitch(int time, double maxPitch, int step)
 		{
 			bool retVal=false;
 			
-			double ptime=(double)(time);
+			double ptime=time;
 			int index;
 
 			index=getPathIndex(ptime);
@@ -1466,12 +1429,11 @@ namespace GARVATRO.CourseManager
         /// <summary>
         /// Mirror of incPitch. In the tail branch the test is minD &gt; minPitch, without the step.
         /// </summary>
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool decPitch(int time, double minPitch, int step)
 		{
 			bool retVal=false;
 			
-			double ptime=(double)(time);
+			double ptime=time;
 			int index;
 
 			index=getPathIndex(ptime);
@@ -1578,7 +1540,6 @@ namespace GARVATRO.CourseManager
         /// Pulse has no NoEnd branch: the tail always moves as a whole, and only when its highest
         /// pulse plus step stays within maxPulse. The maximum starts at 0.
         /// </summary>
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool incPulse(int time, int maxPulse, int step)
 		{
 			bool retVal=false;
@@ -1625,7 +1586,6 @@ namespace GARVATRO.CourseManager
 			
 		}
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool decPulse(int time,int step)
 		{
 			bool retVal=false;
@@ -1654,8 +1614,7 @@ namespace GARVATRO.CourseManager
 
 							if(itp.Pulse<minD)
 							{
-								CoursePoint ipp=points[i];
-								minD=ipp.Pulse;
+								minD=itp.Pulse;
 							}
 						}
 						if(minD>minP)
@@ -1685,12 +1644,11 @@ namespace GARVATRO.CourseManager
         /// Brake level always moves in steps of 1 and has no step parameter. Thresholds follow
         /// incPower: 50 and 100, or 5 and 10 on time-based courses.
         /// </summary>
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool incBrakeLevel(int time, int maxBrakeLevel)
         {
             bool retVal = false;
 
-            double ptime = (double)(time);
+            double ptime = time;
             int index;
 
             index = getPathIndex(ptime);
@@ -1778,11 +1736,10 @@ namespace GARVATRO.CourseManager
             return retVal;
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool decBrakeLevel(int time)
         {
             bool retVal = false;
-            double ptime = (double)(time);
+            double ptime = time;
             int index;
             // Level 1 is the floor in both branches. A NoEnd append only happens while the last
             // level is above 1.
@@ -1851,8 +1808,7 @@ namespace GARVATRO.CourseManager
 
                                 if (itp.BrakeLevel < minD)
                                 {
-                                    CoursePoint ipp = points[i];
-                                    minD = ipp.BrakeLevel;
+                                    minD = itp.BrakeLevel;
                                 }
                             }
                             if (minD > minP)
@@ -1964,14 +1920,11 @@ namespace GARVATRO.CourseManager
             {
                 foreach (CoursePoint cp in points)
                 {
-                    Point3D curP;
-                    Point2D p1 = cp.GeoPosition;
-                    Point2D p2 = cp.GeoPosition;
+                    Point2D geo = cp.GeoPosition;
 
                     // X and Y both come from GeoPosition and Z from Height; no projection is
                     // applied.
-                    curP=new Point3D(p2.X,p1.Y, cp.Height);
-                    retVal.Add(curP);
+                    retVal.Add(new Point3D(geo.X, geo.Y, cp.Height));
                 }
 			}
 
@@ -2104,7 +2057,7 @@ namespace GARVATRO.CourseManager
 				{
 					if (distance < cp.DistanceFromStart)
 					{
-						returnVal = (double)(cp.Height);
+						returnVal = cp.Height;
 						break;
 					}
 				}
@@ -2123,7 +2076,7 @@ namespace GARVATRO.CourseManager
 			// clears the flag. The box starts at the first point and grows from there.
 			if (boundingBoxCalc)
 			{
-				return boudingBox;
+				return boundingBox;
 			}
 			int i;
 			Box2D retVal = new Box2D();
@@ -2134,9 +2087,7 @@ namespace GARVATRO.CourseManager
                 if (points.Count > 0)
                 {
                     CoursePoint p = points[0];
-                    CoursePoint p2 = points[0];
-                    Box2D bb = new Box2D(p2.Position2D, p.Position2D);
-                    retVal = bb;
+                    retVal = new Box2D(p.Position2D, p.Position2D);
 
                     for (i = 0; i < points.Count; i++)
                     {
@@ -2151,7 +2102,7 @@ namespace GARVATRO.CourseManager
 				pointsMutex.ReleaseReaderLock();
 			}
 
-			boudingBox = retVal;
+			boundingBox = retVal;
 			boundingBoxCalc = true;
 			return retVal;
 		}
@@ -2172,9 +2123,7 @@ namespace GARVATRO.CourseManager
                 if (points.Count > 0)
                 {
                     CoursePoint p = points[0];
-                    CoursePoint p2 = points[0];
-                    Box2D bb = new Box2D(p2.GeoPosition, p.GeoPosition);
-                    retVal = bb;
+                    retVal = new Box2D(p.GeoPosition, p.GeoPosition);
 
                     for (i = 0; i < points.Count; i++)
                     {
@@ -2214,8 +2163,7 @@ namespace GARVATRO.CourseManager
                     CoursePoint cp = points[i];
                     if (cp.Height < minVal)
                     {
-                        CoursePoint cp1 = points[i];
-                        minVal = cp1.Height;
+                        minVal = cp.Height;
                     }
                 }
 			}
@@ -2248,8 +2196,7 @@ namespace GARVATRO.CourseManager
                     CoursePoint cp = points[i];
                     if (cp.Height > maxVal)
                     {
-                        CoursePoint cp1 = points[i];
-                        maxVal = cp1.Height;
+                        maxVal = cp.Height;
                     }
                 }
 				maxHeight = maxVal;
@@ -2294,12 +2241,12 @@ namespace GARVATRO.CourseManager
 					}
 					else
 					{
-						distDiff = (double)(curPoint.DistanceFromStart - p.DistanceFromStart);
+						distDiff = curPoint.DistanceFromStart - p.DistanceFromStart;
 						// Segments of 0.01 or less are skipped to avoid dividing by a near-zero
 						// distance, but p still advances past them.
 						if (distDiff > 0.01)
 						{
-							res = (double)((curPoint.Height - p.Height)) / distDiff;
+							res = (curPoint.Height - p.Height) / distDiff;
 							if (first == true)
 							{
 								minPitch = maxPitch = res;
@@ -2356,11 +2303,11 @@ namespace GARVATRO.CourseManager
 						continue;
 					}
 
-					distDiff = (double)(curPoint.DistanceFromStart - p.DistanceFromStart);
+					distDiff = curPoint.DistanceFromStart - p.DistanceFromStart;
 					
 					if (distDiff > 0.01)
 					{
-						res = (double)((curPoint.Height - p.Height)) / distDiff;
+						res = (curPoint.Height - p.Height) / distDiff;
 						if (first == true)
 						{
 							minPitch = maxPitch = res;
@@ -2420,7 +2367,7 @@ namespace GARVATRO.CourseManager
 				{
 					if (first == false)
 					{
-						res = (double)(curPoint.Height) - prevH;
+						res = curPoint.Height - prevH;
 
 						if (res > 0)
 						{
@@ -2428,7 +2375,7 @@ namespace GARVATRO.CourseManager
 						}
 					}
 
-					prevH = (double)(curPoint.Height);
+					prevH = curPoint.Height;
 					first = false;
 				}
 				heightUp = up;
@@ -2463,7 +2410,7 @@ namespace GARVATRO.CourseManager
 				{
 					if (first == false)
 					{
-						res = prevH - (double)(curPoint.Height);
+						res = prevH - curPoint.Height;
 						
 						if (res > 0)
 						{
@@ -2471,7 +2418,7 @@ namespace GARVATRO.CourseManager
 						}
 					}
 
-					prevH = (double)(curPoint.Height);
+					prevH = curPoint.Height;
 					first = false;
 				}
 				heightDown = down;
@@ -2652,7 +2599,6 @@ namespace GARVATRO.CourseManager
 
         public bool AllPointsWithTime
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return allPointsWithTime();
@@ -2661,7 +2607,6 @@ namespace GARVATRO.CourseManager
 
         public bool AnyPointsWithTime
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return anyPointsWithTime();
@@ -2670,7 +2615,6 @@ namespace GARVATRO.CourseManager
 
         public bool AllPointsWithHeight
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return allPointsWithHeight();
@@ -2679,7 +2623,6 @@ namespace GARVATRO.CourseManager
 
         public bool AnyPointsWithHeight
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return anyPointsWithHeight();
@@ -2688,7 +2631,6 @@ namespace GARVATRO.CourseManager
 
         public bool AllPointsWithSpeed
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return allPointsWithSpeed();
@@ -2697,7 +2639,6 @@ namespace GARVATRO.CourseManager
 
         public bool AnyPointsWithSpeed
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return anyPointsWithSpeed();
@@ -2706,7 +2647,6 @@ namespace GARVATRO.CourseManager
 
         public bool AllPointsWithPulse
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return allPointsWithPulse();
@@ -2715,7 +2655,6 @@ namespace GARVATRO.CourseManager
 
         public bool AnyPointsWithPulse
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return anyPointsWithPulse();
@@ -2724,7 +2663,6 @@ namespace GARVATRO.CourseManager
 
         public bool AllPointsWithWatt
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return allPointsWithWatt();
@@ -2733,7 +2671,6 @@ namespace GARVATRO.CourseManager
 
         public bool AnyPointsWithWatt
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return anyPointsWithWatt();
@@ -2742,7 +2679,6 @@ namespace GARVATRO.CourseManager
 
         public bool AllPointsWithRPM
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return allPointsWithRPM();
@@ -2751,7 +2687,6 @@ namespace GARVATRO.CourseManager
 
         public bool AnyPointsWithRPM
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return anyPointsWithRPM();
@@ -2760,7 +2695,6 @@ namespace GARVATRO.CourseManager
 
         public bool AllPointsWithInclination
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return allPointsWithInclination();
@@ -2769,7 +2703,6 @@ namespace GARVATRO.CourseManager
 
         public bool AnyPointsWithInclination
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return anyPointsWithInclination();
@@ -2778,7 +2711,6 @@ namespace GARVATRO.CourseManager
 
         public bool AllPointsWithMinMaxRPM
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return allPointsWithMinMaxRPM();
@@ -2787,7 +2719,6 @@ namespace GARVATRO.CourseManager
         
         public bool AnyPointsWithMinMaxRPM
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return anyPointsWithMinMaxRPM();
@@ -2796,7 +2727,6 @@ namespace GARVATRO.CourseManager
         
         public bool AllPointsWithBrakeLevel
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return allPointsWithBrakeLevel();
@@ -2805,7 +2735,6 @@ namespace GARVATRO.CourseManager
 
         public bool AnyPointsWithBrakeLevel
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return anyPointsWithBrakeLevel();
@@ -2827,7 +2756,6 @@ namespace GARVATRO.CourseManager
         /// <summary>
         /// Over an empty list the "all" checks return true and the "any" checks return false.
         /// </summary>
-        [return: MarshalAs(UnmanagedType.U1)]
         private bool allPointsWithTime()
 		{
 			bool retVal=true;
@@ -2852,7 +2780,6 @@ namespace GARVATRO.CourseManager
 			return retVal;
 		}
 
-        [return: MarshalAs(UnmanagedType.U1)]
         private bool anyPointsWithTime()
 		{
 			bool retVal=false;
@@ -2877,7 +2804,6 @@ namespace GARVATRO.CourseManager
 			return retVal;
 		}
 
-        [return: MarshalAs(UnmanagedType.U1)]
         private bool allPointsWithHeight()
 		{
 			bool retVal=true;
@@ -2902,7 +2828,6 @@ namespace GARVATRO.CourseManager
 			return retVal;
 		}
 
-        [return: MarshalAs(UnmanagedType.U1)]
         private bool anyPointsWithHeight()
 		{
 			bool retVal=false;
@@ -2927,7 +2852,6 @@ namespace GARVATRO.CourseManager
 			return retVal;
 		}
 
-        [return: MarshalAs(UnmanagedType.U1)]
         private bool allPointsWithSpeed()
 		{
 			bool retVal=true;
@@ -2952,7 +2876,6 @@ namespace GARVATRO.CourseManager
 			return retVal;
 		}
 
-        [return: MarshalAs(UnmanagedType.U1)]
         private bool anyPointsWithSpeed()
 		{
 			bool retVal=false;
@@ -2977,7 +2900,6 @@ namespace GARVATRO.CourseManager
 			return retVal;
 		}
 
-        [return: MarshalAs(UnmanagedType.U1)]
         private bool allPointsWithPulse()
 		{
 			bool retVal=true;
@@ -3002,7 +2924,6 @@ namespace GARVATRO.CourseManager
 			return retVal;
 		}
 
-        [return: MarshalAs(UnmanagedType.U1)]
         private bool anyPointsWithPulse()
 		{
 			bool retVal=false;
@@ -3027,7 +2948,6 @@ namespace GARVATRO.CourseManager
 			return retVal;
 		}
         
-        [return: MarshalAs(UnmanagedType.U1)]
         private bool allPointsWithWatt()
 		{
 			bool retVal=true;
@@ -3052,7 +2972,6 @@ namespace GARVATRO.CourseManager
 			return retVal;
 		}
 
-        [return: MarshalAs(UnmanagedType.U1)]
         private bool anyPointsWithWatt()
 		{
 			bool retVal=false;
@@ -3077,7 +2996,6 @@ namespace GARVATRO.CourseManager
 			return retVal;
 		}
 
-        [return: MarshalAs(UnmanagedType.U1)]
         private bool allPointsWithRPM()
 		{
 			bool retVal=true;
@@ -3102,7 +3020,6 @@ namespace GARVATRO.CourseManager
 			return retVal;
 		}
 
-        [return: MarshalAs(UnmanagedType.U1)]
         private bool anyPointsWithRPM()
 		{
 			bool retVal=false;
@@ -3127,7 +3044,6 @@ namespace GARVATRO.CourseManager
 			return retVal;
 		}
 
-        [return: MarshalAs(UnmanagedType.U1)]
         private bool allPointsWithInclination()
 		{
 			bool retVal=true;
@@ -3152,7 +3068,6 @@ namespace GARVATRO.CourseManager
 			return retVal;
 		}
 
-        [return: MarshalAs(UnmanagedType.U1)]
         private bool anyPointsWithInclination()
 		{
 			bool retVal=false;
@@ -3180,7 +3095,6 @@ namespace GARVATRO.CourseManager
         /// <summary>
         /// Treats 0 in MinRPM or MaxRPM as unset, unlike the Has flags used by the other checks.
         /// </summary>
-        [return: MarshalAs(UnmanagedType.U1)]
         private bool allPointsWithMinMaxRPM()
         {
             bool retVal = true;
@@ -3205,7 +3119,6 @@ namespace GARVATRO.CourseManager
             return retVal;
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         private bool anyPointsWithMinMaxRPM()
         {
             bool retVal = false;
@@ -3230,7 +3143,6 @@ namespace GARVATRO.CourseManager
             return retVal;
         }
         
-        [return: MarshalAs(UnmanagedType.U1)]
         private bool allPointsWithBrakeLevel()
         {
             bool retVal = true;
@@ -3255,7 +3167,6 @@ namespace GARVATRO.CourseManager
             return retVal;
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         private bool anyPointsWithBrakeLevel()
         {
             bool retVal = false;
@@ -3345,9 +3256,9 @@ namespace GARVATRO.CourseManager
 
                     for (pointIndex = 0; pointIndex < points.Count; pointIndex++)
                     {
+                        CoursePoint p = points[pointIndex];
                         if (prev != null)
                         {
-                            CoursePoint p = points[pointIndex];
                             if (prev.Type != p.RangeType)
                             {
                                 //New range, add to list, then
@@ -3357,25 +3268,21 @@ namespace GARVATRO.CourseManager
                             }
                             else
                             {
-                                CoursePoint p2 = points[pointIndex];
-                                prev.EndDistance = p2.DistanceFromStart;
+                                prev.EndDistance = p.DistanceFromStart;
                                 prev.EndIndex = pointIndex;
                             }
                         }
 
                         if (prev == null)
                         {
-                            CoursePoint p3 = points[pointIndex];
                             // Points with a RangeType of PraNone or lower start no range, so they
                             // separate neighbouring ranges.
-                            if (p3.RangeType > Common.PointRangeAllowed.PraNone)
+                            if (p.RangeType > Common.PointRangeAllowed.PraNone)
                             {
                                 prev = new CourseRange();
-                                CoursePoint p4 = points[pointIndex];
-                                prev.Type = p4.RangeType;
+                                prev.Type = p.RangeType;
                                 prev.StartIndex = pointIndex;
-                                CoursePoint p5 = points[pointIndex];
-                                prev.StartDistance = p5.DistanceFromStart;
+                                prev.StartDistance = p.DistanceFromStart;
                                 prev.EndDistance = prev.StartDistance;
                                 prev.EndIndex = prev.StartIndex;
                             }
@@ -3435,7 +3342,7 @@ namespace GARVATRO.CourseManager
         private bool geoBoundingBoxCalc;
         private Box2D geoBoundingBox;
         private bool boundingBoxCalc;
-        private Box2D boudingBox;
+        private Box2D boundingBox;
 
         private List<CourseLangStrings> langStrings;
         private List<CourseLabel> labels;
