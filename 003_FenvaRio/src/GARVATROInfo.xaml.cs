@@ -35,7 +35,7 @@ namespace FenvaRio {
       }
     }
 
-    private void Button_Click(object sender, RoutedEventArgs e) {
+    private void btOK_Click(object sender, RoutedEventArgs e) {
       string newLang = (string)(cbLanguage.SelectedItem as ComboBoxItem).Tag;
       // A changed language is saved and the app restarts with /nosplash, because the language is
       // applied at startup. Shutdown follows the Process.Start call so the new instance is already

@@ -26,7 +26,7 @@ namespace FenvaRio
             rtbHelp.Document = fd;
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void btClose_Click(object sender, RoutedEventArgs e)
         {
             if(CloseControl!=null)
                 CloseControl(this, null);
@@ -41,7 +41,7 @@ namespace FenvaRio
         //-----------------------
         //	Print help
         //----------------------
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void btPrint_Click(object sender, RoutedEventArgs e)
         {
             try
             {
