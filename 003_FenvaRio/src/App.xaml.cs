@@ -24,7 +24,7 @@ namespace FenvaRio
         /// </summary>
         private MemoryStream trace;
         private TextWriterTraceListener traceListener;
-        private Exception __exception;
+        private Exception unhandledException;
 
         public App()
         {
@@ -143,22 +143,22 @@ namespace FenvaRio
                 report.Environment.Username = Environment.UserName;
                 report.Environment.WorkingSet = Environment.WorkingSet;
                 report.Exception = new ErrorReport.ExceptionInfo();
-                report.Exception.Message = __exception.Message;
-                report.Exception.StackTrace = __exception.StackTrace;
-                report.Exception.Source = __exception.Source;
-                report.Exception.TargetSite = __exception.TargetSite.Name;
-                report.Exception.ExceptionType = __exception.GetType().Name;
-                   // Get the loaded Asemblys
-                Assembly[] Assemblys = AppDomain.CurrentDomain.GetAssemblies();
-                report.LoadedAssemblies = new ErrorReport.AssemblyInfo[Assemblys.Length];
-                for (int i = 0; i < Assemblys.Length; i++)
+                report.Exception.Message = unhandledException.Message;
+                report.Exception.StackTrace = unhandledException.StackTrace;
+                report.Exception.Source = unhandledException.Source;
+                report.Exception.TargetSite = unhandledException.TargetSite.Name;
+                report.Exception.ExceptionType = unhandledException.GetType().Name;
+                // Get the loaded assemblies
+                Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();
+                report.LoadedAssemblies = new ErrorReport.AssemblyInfo[assemblies.Length];
+                for (int i = 0; i < assemblies.Length; i++)
                 {
                     ErrorReport.AssemblyInfo info = new ErrorReport.AssemblyInfo();
-                    info.FullName = Assemblys[i].FullName;
+                    info.FullName = assemblies[i].FullName;
 
                     try
                     {
-                        info.Codebase = Assemblys[i].CodeBase;
+                        info.Codebase = assemblies[i].CodeBase;
                     }
                     catch (Exception)
                     {
@@ -166,8 +166,8 @@ namespace FenvaRio
                         // So ignore this and continue with the Assemlby Informations
                     }
 
-                    info.GAC = Assemblys[i].GlobalAssemblyCache;
-                    info.CLRVersion = Assemblys[i].ImageRuntimeVersion;
+                    info.GAC = assemblies[i].GlobalAssemblyCache;
+                    info.CLRVersion = assemblies[i].ImageRuntimeVersion;
 
                     report.LoadedAssemblies[i] = info;
                 }
@@ -176,7 +176,7 @@ namespace FenvaRio
                 ErrorReport.ExceptionInfo cur = report.Exception;
                 // Rebuilds the inner exception chain as a linked chain of ExceptionInfo, one level
                 // per inner exception.
-                for (Exception ex = __exception.InnerException; ex != null; ex = ex.InnerException)
+                for (Exception ex = unhandledException.InnerException; ex != null; ex = ex.InnerException)
                 {
                     cur.InnerException = new ErrorReport.ExceptionInfo();
                     cur.InnerException.Message = ex.Message;
@@ -226,10 +226,10 @@ namespace FenvaRio
         /// </summary>
         private void Application_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
-            __exception = e.Exception;
+            unhandledException = e.Exception;
 
             if (MessageBox.Show(Current.MainWindow, String.Format("Es trat ein unvorhergesehener Fehler auf: "
-                + "\r\n{0}\r\n" + "Das Programm muss beendet werden.\r\nWollen Sie einen Fehlerbericht an den Support senden?", __exception.Message), ((AssemblyTitleAttribute)Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(AssemblyTitleAttribute), false)[0]).Title, MessageBoxButton.YesNo, MessageBoxImage.Error) == MessageBoxResult.Yes)
+                + "\r\n{0}\r\n" + "Das Programm muss beendet werden.\r\nWollen Sie einen Fehlerbericht an den Support senden?", unhandledException.Message), ((AssemblyTitleAttribute)Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(AssemblyTitleAttribute), false)[0]).Title, MessageBoxButton.YesNo, MessageBoxImage.Error) == MessageBoxResult.Yes)
             {
                 sendReport();
             }

@@ -80,24 +80,24 @@ namespace FenvaRio
                                 string backuppar = exa.Arguments.Substring(exa.Arguments.IndexOf(" ")).Trim();
                                 if (backuppar.Length > 0)
                                 {
-                                    string BackFilepath = "";
+                                    string backFilepath = "";
                                     if (backuppar[0] == '"')
                                     {
                                         // A quoted path runs from index 1 to the next quote. For
                                         // "C:\B x\y.zip" 2 that gives C:\B x\y.zip and leaves "2".
                                         // With no closing quote, Substring throws.
-                                        BackFilepath = backuppar.Substring(1, backuppar.IndexOf('"', 1) - 1);
+                                        backFilepath = backuppar.Substring(1, backuppar.IndexOf('"', 1) - 1);
                                         backuppar = backuppar.Substring(backuppar.IndexOf('"', 1) + 1).Trim();
                                     }
                                     else
                                     {
                                         // An unquoted path ends at the next space, so a database
                                         // number must follow it.
-                                        BackFilepath = backuppar.Substring(0, backuppar.IndexOf(" "));
+                                        backFilepath = backuppar.Substring(0, backuppar.IndexOf(" "));
                                         backuppar = backuppar.Substring(backuppar.IndexOf(' ')).Trim();
                                     }
 
-                                    FileInfo fi = new FileInfo(BackFilepath);
+                                    FileInfo fi = new FileInfo(backFilepath);
 
                                     tbTargetPath.Text = fi.DirectoryName;
                                     tbBackupFile.Text = fi.Name;
@@ -142,13 +142,13 @@ namespace FenvaRio
                                 cbTimeMode.SelectedIndex = 1;
                                 WeeklyTrigger wt = (WeeklyTrigger)trig;
                                 //set checkbox to apply days
-                                cbMonday.IsChecked = (short)((int)wt.DaysOfWeek & (int)DaysOfTheWeek.Monday) == (short)DaysOfTheWeek.Monday;
-                                cbTuesday.IsChecked = (short)((int)wt.DaysOfWeek & (int)DaysOfTheWeek.Tuesday) == (short)DaysOfTheWeek.Tuesday;
-                                cbWednesday.IsChecked = (short)((int)wt.DaysOfWeek & (int)DaysOfTheWeek.Wednesday) == (short)DaysOfTheWeek.Wednesday;
-                                cbThursday.IsChecked = (short)((int)wt.DaysOfWeek & (int)DaysOfTheWeek.Thursday) == (short)DaysOfTheWeek.Thursday;
-                                cbFriday.IsChecked = (short)((int)wt.DaysOfWeek & (int)DaysOfTheWeek.Friday) == (short)DaysOfTheWeek.Friday;
-                                cbSaturday.IsChecked = (short)((int)wt.DaysOfWeek & (int)DaysOfTheWeek.Saturday) == (short)DaysOfTheWeek.Saturday;
-                                cbSunday.IsChecked = (short)((int)wt.DaysOfWeek & (int)DaysOfTheWeek.Sunday) == (short)DaysOfTheWeek.Sunday;
+                                cbMonday.IsChecked = (wt.DaysOfWeek & DaysOfTheWeek.Monday) == DaysOfTheWeek.Monday;
+                                cbTuesday.IsChecked = (wt.DaysOfWeek & DaysOfTheWeek.Tuesday) == DaysOfTheWeek.Tuesday;
+                                cbWednesday.IsChecked = (wt.DaysOfWeek & DaysOfTheWeek.Wednesday) == DaysOfTheWeek.Wednesday;
+                                cbThursday.IsChecked = (wt.DaysOfWeek & DaysOfTheWeek.Thursday) == DaysOfTheWeek.Thursday;
+                                cbFriday.IsChecked = (wt.DaysOfWeek & DaysOfTheWeek.Friday) == DaysOfTheWeek.Friday;
+                                cbSaturday.IsChecked = (wt.DaysOfWeek & DaysOfTheWeek.Saturday) == DaysOfTheWeek.Saturday;
+                                cbSunday.IsChecked = (wt.DaysOfWeek & DaysOfTheWeek.Sunday) == DaysOfTheWeek.Sunday;
                             }
                             if (trig is MonthlyTrigger)
                             {
@@ -268,7 +268,7 @@ namespace FenvaRio
                             Int16 minute = Convert.ToInt16(timestr.Substring(timestr.IndexOf(":") + 1));
                             // With no date picked, today is used. Seconds are always zero.
                             DateTime startdate = dpStartDate.SelectedDate.HasValue ? dpStartDate.SelectedDate.Value : DateTime.Now;
-                            startdate = new DateTime(startdate.Year, startdate.Month, startdate.Day, (int)hour, (int)minute, 0);
+                            startdate = new DateTime(startdate.Year, startdate.Month, startdate.Day, hour, minute, 0);
 
                             // Create a trigger that will where this task is done
                             if (cbTimeMode.SelectedIndex == 0)
@@ -348,7 +348,7 @@ namespace FenvaRio
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void btSelectFolder_Click(object sender, RoutedEventArgs e)
         {
             // Any failure of the dialog leaves the target path unchanged.
             try

@@ -95,8 +95,6 @@ namespace FenvaRio {
         string elnerioRootFolder = "";
         string databaseFilename = "";
 
-        string elnerioCD = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + "\\ELNERIO\\TourConcept DEMO\\";
-        DirectoryInfo elnerioFolder = new DirectoryInfo(elnerioCD);
         globalDataFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + "\\ELNERIO\\TourConcept DEMO\\";
         elnerioRootFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + "\\ELNERIO\\TourConcept DEMO\\";
         databaseFilename = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + "\\ELNERIO\\TourConcept DEMO\\ElnerioUsers.db";
@@ -144,8 +142,6 @@ namespace FenvaRio {
           }
         }
         //Vollversion
-        elnerioCD = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + "\\ELNERIO\\TourConcept\\";
-        elnerioFolder = new DirectoryInfo(elnerioCD);
         globalDataFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + "\\ELNERIO\\TourConcept\\";
         elnerioRootFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + "\\ELNERIO\\TourConcept\\";
         databaseFilename = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + "\\ELNERIO\\TourConcept\\ElnerioUsers.db";

@@ -49,12 +49,12 @@ namespace FenvaRio
         //------------------------------
         private void onUpdateDownloaded(object sender, EventArgs e)
         {
-            System.Diagnostics.Process _proc = new System.Diagnostics.Process();
+            System.Diagnostics.Process proc = new System.Diagnostics.Process();
             // Start the process
-            _proc.StartInfo.FileName = _updater.DownloadedFile;
-            _proc.StartInfo.UseShellExecute = true;
-            _proc.StartInfo.Verb = "open";
-            _proc.Start();
+            proc.StartInfo.FileName = _updater.DownloadedFile;
+            proc.StartInfo.UseShellExecute = true;
+            proc.StartInfo.Verb = "open";
+            proc.Start();
 
             Application.Current.Shutdown();
             
@@ -73,7 +73,7 @@ namespace FenvaRio
         //------------------------------------
         private void onDownloadProgress(int p)
         {
-            pbDownload.Value = ((double)p / (double)_updater.TotalBytes) * 100;
+            pbDownload.Value = ((double)p / _updater.TotalBytes) * 100;
         }
         //-----------------------------
         //	Start downloading

@@ -3,7 +3,6 @@ using System.Xml.Serialization;
 using System;
 using System.Web.Services;
 using System.Web.Services.Protocols;
-using System.Xml.Serialization;
 using System.ComponentModel;
 namespace FenvaRio.ErrorReport{
     using System.Xml.Serialization;
