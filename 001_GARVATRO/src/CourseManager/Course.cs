@@ -2228,14 +2228,14 @@ namespace GARVATRO.CourseManager
 			pointsMutex.AcquireReaderLock(-1);
 			try
 			{
-				bool Loop;
+				bool firstPoint;
 
-				Loop = true;
+				firstPoint = true;
 				foreach (CoursePoint curPoint in points)
 				{
-					if (Loop)
+					if (firstPoint)
 					{
-						Loop = false;
+						firstPoint = false;
 						p = curPoint;
 						continue;
 					}
@@ -2291,14 +2291,14 @@ namespace GARVATRO.CourseManager
 			pointsMutex.AcquireReaderLock(-1);
             try
             {
-				bool Loop;
+				bool firstPoint;
 
-				Loop = true;
+				firstPoint = true;
 				foreach (CoursePoint curPoint in points)
 				{
-					if (Loop)
+					if (firstPoint)
 					{
-						Loop = false;
+						firstPoint = false;
 						p = curPoint;
 						continue;
 					}

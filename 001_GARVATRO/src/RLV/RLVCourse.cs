@@ -388,7 +388,7 @@ namespace GARVATRO.RLV {
 			avMinMaxSpeed = new AvMinMax ();
 
 			// Calculate distance
-			AvMinMax avMinMaxDistance = this.avMinMaxDistance = new AvMinMax ();
+			avMinMaxDistance = new AvMinMax ();
 			avMinMaxDistance.ExcludeValue = 0;
 
 			// Calculate frames
