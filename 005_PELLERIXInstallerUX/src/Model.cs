@@ -1,7 +1,5 @@
 using System;
 using System.Windows;
-using System.Reflection;
-using System.Diagnostics;
 using System.Net;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using System.Runtime.InteropServices;
